@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using System.Data.OleDb;
 using System.Security.Principal;
 using System.Diagnostics;
+using WordUtility;
 
 namespace AlarmCard
 {

@@ -452,7 +452,7 @@ namespace Submittal_Document
                                     // Each copied page gets the display part name centred near the
                                     // top over the content, and "Page n" at (x, y) under the
                                     // content.
-                                    Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                    Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                     stamp = writer.CreatePageStamp(page);
                                     ColumnText.ShowTextAligned(stamp.GetOverContent(),
                                             Element.ALIGN_CENTER,
@@ -475,7 +475,7 @@ namespace Submittal_Document
                                 for (int i = startpageno; i < lastpagenum; i++)
                                 {
                                     page = writer.GetImportedPage(srcReader, i);
-                                    Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                    Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                     stamp = writer.CreatePageStamp(page);
                                     ColumnText.ShowTextAligned(stamp.GetOverContent(),
                                             Element.ALIGN_CENTER,
@@ -1263,7 +1263,7 @@ namespace Submittal_Document
                                                                 dfontsize = 12;
                                                                 dfonttype = "Helvetica";
                                                             }
-                                                            Font fix1 = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix1 = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1296,7 +1296,7 @@ namespace Submittal_Document
                                                                 tfontsize = 18;
                                                                 tfonttype = "Helvetica";
                                                             }
-                                                            Font fix2 = iTextSharp.text.FontFactory.GetFont(tfonttype, (float)tfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix2 = iTextSharp.text.FontFactory.GetFont(tfonttype, (float)tfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1330,7 +1330,7 @@ namespace Submittal_Document
                                                                 cpfonttype = "Helvetica";
                                                             }
 
-                                                            Font fix3 = iTextSharp.text.FontFactory.GetFont(cpfonttype, (float)cpfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix3 = iTextSharp.text.FontFactory.GetFont(cpfonttype, (float)cpfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1364,7 +1364,7 @@ namespace Submittal_Document
                                                                 cnfonttype = "Helvetica";
                                                             }
 
-                                                            Font fix4 = iTextSharp.text.FontFactory.GetFont(cnfonttype, (float)cnfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix4 = iTextSharp.text.FontFactory.GetFont(cnfonttype, (float)cnfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1398,7 +1398,7 @@ namespace Submittal_Document
                                                                 adfonttype = "Helvetica";
                                                             }
 
-                                                            Font fix5 = iTextSharp.text.FontFactory.GetFont(adfonttype, (float)adfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix5 = iTextSharp.text.FontFactory.GetFont(adfonttype, (float)adfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1432,7 +1432,7 @@ namespace Submittal_Document
                                                                 ad2fonttype = "Helvetica";
                                                             }
 
-                                                            Font fix6 = iTextSharp.text.FontFactory.GetFont(ad2fonttype, (float)ad2fontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix6 = iTextSharp.text.FontFactory.GetFont(ad2fonttype, (float)ad2fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1466,7 +1466,7 @@ namespace Submittal_Document
                                                                 ad3fonttype = "Helvetica";
                                                             }
 
-                                                            Font fix7 = iTextSharp.text.FontFactory.GetFont(ad3fonttype, (float)ad3fontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix7 = iTextSharp.text.FontFactory.GetFont(ad3fonttype, (float)ad3fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1495,7 +1495,7 @@ namespace Submittal_Document
                                                                 dfontsize = 12;
                                                                 dfonttype = "Helvetica";
                                                             }
-                                                            Font fix11 = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix11 = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1512,7 +1512,7 @@ namespace Submittal_Document
                                                             string sfonttype = "Helvetica";
 
 
-                                                            Font fix12 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix12 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1527,7 +1527,7 @@ namespace Submittal_Document
                                                                 sy = 295;
                                                                 sfontsize = 10;
                                                                 sfonttype = "Helvetica";
-                                                                Font fix13 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                                Font fix13 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
 
                                                                 stamps = writer.CreatePageStamp(page);
                                                                 ColumnText.ShowTextAligned(stamps.GetOverContent(),
@@ -1558,7 +1558,7 @@ namespace Submittal_Document
                                                             {
                                                                 cutshetData = "";
                                                             }
-                                                            Font fix14 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix14 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1571,7 +1571,7 @@ namespace Submittal_Document
                                                         }
                                                         else
                                                         {
-                                                            Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                            Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
 
                                                             // For DMM pages, the top label is only stamped on
@@ -1594,7 +1594,7 @@ namespace Submittal_Document
                                                     }
                                                     else
                                                     {
-                                                        Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                                                        Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                         stamps = writer.CreatePageStamp(page);
 
                                                         if (writecutsheetpages && Show_Top_Part_Number == "Yes" && show_Partnumber == "Yes")
@@ -1902,7 +1902,7 @@ namespace Submittal_Document
             var sw = new StringWriter();
             var fs = new FileStream(sWebRootFolder, FileMode.Create);
             var doc = new Document(PageSize.A4);
-            var parser = new HTMLWorker(doc);
+            var parser = new HtmlWorker(doc);
             PdfWriter.GetInstance(doc, fs);
             doc.Open();
             parser.Parse(sr);
@@ -1918,7 +1918,7 @@ namespace Submittal_Document
             var sw = new StringWriter();
             var fs = new FileStream(sWebRootFolder, FileMode.Create);
             var doc = new Document(PageSize.A4);
-            var parser = new HTMLWorker(doc);
+            var parser = new HtmlWorker(doc);
             PdfWriter.GetInstance(doc, fs);
             doc.Open();
             parser.Parse(sr);
