@@ -168,7 +168,8 @@ namespace System.Data.OleDb
                 while (reader.Read())
                 {
                     object[] values = new object[reader.FieldCount];
-                    reader.GetValues(values);
+                    for (int i = 0; i < values.Length; i++)
+                        values[i] = reader.GetValue(i);
                     rows.Add(values);
                 }
             }
