@@ -1,6 +1,10 @@
 extern alias alarm;
+extern alias submittal;
+using System;
 using System.IO;
+using ClosedXML.Excel;
 using Xunit;
+using ConvertExcelToPDF = submittal::Submittal_Document.App_Code.ConvertExcelToPDF;
 using ExcelUtility = alarm::AlarmCard.ExcelUtility;
 
 namespace Enterprise.Tests
@@ -15,12 +19,83 @@ namespace Enterprise.Tests
             File.Delete(Temp + "Load Excel.ini");
             File.Delete(Temp + "Load Excel - Out.ini");
 
-            string log = Forms.Run(() => new ExcelUtility(), text => text.Contains("Ini File Not Found in Temp Folder"));
+            string log = Forms.Run(() => new ExcelUtility(), text => text.Contains("Ini File Not Found in Temp Folder")).Log;
 
             Assert.StartsWith("Application Started...", log);
             Assert.Contains("Ini File Not Found in Temp Folder", log);
             Assert.True(File.Exists(Temp + alarm::WordUtility.ExceptionDAL.Errorfilename));
             Assert.False(File.Exists(Temp + "Load Excel - Out.ini"));
+        }
+
+        /// <summary>
+        /// A data folder with two dBASE tables and card.xlsx, whose second sheet maps them to cells.
+        /// </summary>
+        static string CardData()
+        {
+            string folder = Data.Folder();
+            Data.Dbf(Path.Combine(folder, "SITE.dbf"), new[] { "NAME:C:20", "CALC:C:20" }, new object[] { "Main Plant", "=2*3" });
+            Data.Dbf(Path.Combine(folder, "ZONES.dbf"), new[] { "ZONE:N:4" }, new object[] { null }, new object[] { 7 });
+            using (XLWorkbook book = new XLWorkbook())
+            {
+                book.AddWorksheet("Card").Cell("A2").Value = "Name";
+                IXLWorksheet map = book.AddWorksheet("Map");
+                map.Cell("A1").InsertData(new[] { new[] { "Table", "Field", "Cell" }, new[] { "SITE", "NAME", "B2" }, new[] { "ZONES", "ZONE", "B3" },
+                    new[] { "SITE", "CALC", "B4" }, new[] { "SITE", "NAME", "B9" } });
+                book.SaveAs(Path.Combine(folder, "card.xlsx"));
+            }
+            return folder;
+        }
+
+        [Fact]
+        public void FillsTheWorkbookFromDbaseTables()
+        {
+            string folder = CardData();
+            File.WriteAllLines(Temp + "Load Excel.ini", new[] { "[Load Excel]", "ErrorLogLocation=" + folder, "Datalocation=" + folder, "ExcelFileName=card.xlsx" });
+
+            var run = Forms.Run(() => new ExcelUtility(), text => false);
+
+            Assert.True(run.Closed);
+            IniLines("Load Excel - Out.ini", "[Excel Load]", "Error=N", "[Excel]", "ERRORLOG=" + alarm::WordUtility.ExceptionDAL.Errorfilename);
+            using (XLWorkbook book = new XLWorkbook(Path.Combine(folder, "card.xlsx")))
+            {
+                IXLWorksheet card = book.Worksheet(1);
+                Assert.Equal("Main Plant", card.Cell("B2").Value);
+                Assert.Equal(7.0, card.Cell("B3").Value);
+                Assert.Equal("2*3", card.Cell("B4").FormulaA1);
+                Assert.Equal("", card.Cell("B9").Value);
+            }
+        }
+
+        [Fact]
+        public void MissingOrWrongWorkbooksAreErrors()
+        {
+            string folder = CardData();
+            File.WriteAllLines(Temp + "Load Excel.ini", new[] { "[Load Excel]", "ErrorLogLocation=" + folder, "Datalocation=" + folder,
+                "ExcelFileName=gone.xlsx", "ExcelFileName=list.csv" });
+
+            var run = Forms.Run(() => new ExcelUtility(), text => text.Contains("Writing Load Excel - Out.ini"));
+
+            Assert.False(run.Closed);
+            Assert.Contains("gone.xlsxExcel File Not Found in Given Path " + folder, run.Log);
+            Assert.Contains("Please choose .xls or .xlsx file only.", run.Log);
+            string log = File.ReadAllText(Path.Combine(folder, alarm::WordUtility.ExceptionDAL.Errorfilename));
+            Assert.Contains("gone.xlsxExcel File Not Found", log);
+            Assert.Contains("Please choose .xls or .xlsx file only.", log);
+            Assert.Contains("Error=Y", File.ReadAllText(Temp + "Load Excel - Out.ini"));
+        }
+
+        [Fact]
+        public void ConvertExcelToPdfKeepsTheCellsText()
+        {
+            string folder = CardData();
+            string pdf = ConvertExcelToPDF.ConvertToPdf(Path.Combine(folder, "card.xlsx"), Path.Combine(folder, "card.pdf"));
+
+            Assert.Contains("Name", Data.PdfText(pdf));
+        }
+
+        static void IniLines(string name, params string[] lines)
+        {
+            Assert.Equal(lines, File.ReadAllLines(Temp + name));
         }
     }
 }

@@ -94,6 +94,20 @@ namespace Enterprise.Tests
             }
         }
 
+        /// <summary>
+        /// The text of a PDF, as pdftotext (poppler-utils) reads it.
+        /// </summary>
+        public static string PdfText(string path)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("pdftotext", "-layout \"" + path + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
         public static object Get(object form, string field)
         {
             return form.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);

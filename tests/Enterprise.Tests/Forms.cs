@@ -13,9 +13,10 @@ namespace Enterprise.Tests
     {
         /// <summary>
         /// Runs the form as Program.Main does, on a thread of its own, until it closes itself, its
-        /// log satisfies until, or the time runs out (then it is closed); returns its last log.
+        /// log satisfies until, or the time runs out (then it is closed); returns its last log and
+        /// whether it closed itself.
         /// </summary>
-        public static string Run(Func<Form> create, Func<string, bool> until, int seconds = 120)
+        public static (string Log, bool Closed) Run(Func<Form> create, Func<string, bool> until, int seconds = 120)
         {
             Form form = null;
             Exception error = null;
@@ -45,7 +46,8 @@ namespace Enterprise.Tests
                     break;
                 Thread.Sleep(200);
             }
-            if (thread.IsAlive)
+            bool closed = !thread.IsAlive;
+            if (!closed)
             {
                 try { form.Invoke(new Action(form.Close)); }
                 catch (Exception) { }
@@ -53,7 +55,7 @@ namespace Enterprise.Tests
             thread.Join();
             if (error != null)
                 throw error;
-            return log;
+            return (log, closed);
         }
 
         public static string Log(Control form)

@@ -14,7 +14,7 @@ namespace Enterprise.Tests
         {
             File.WriteAllLines(Temp + "SubmittalDoc.ini", new[] { "[SubmittalDoc]", "Action=unknown" });
 
-            string log = Forms.Run(() => new SubmittalDoc(), text => text.Contains("Invalid file..!"));
+            string log = Forms.Run(() => new SubmittalDoc(), text => text.Contains("Invalid file..!")).Log;
 
             File.Delete(Temp + "SubmittalDoc.ini");
             Assert.Contains("Reading SubmittalDoc.ini file.", log);

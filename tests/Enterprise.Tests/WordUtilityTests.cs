@@ -18,7 +18,7 @@ namespace Enterprise.Tests
             File.Delete(Temp + "load Word.ini");
             File.Delete(Temp + "load Word - out.ini");
 
-            string log = Forms.Run(() => new WordUtility.WordUtility(), text => text.Contains("Ini File Not Found in Temp Folder"));
+            string log = Forms.Run(() => new WordUtility.WordUtility(), text => text.Contains("Ini File Not Found in Temp Folder")).Log;
 
             Assert.StartsWith("Application Started...", log);
             Assert.Contains("Ini File Not Found in Temp Folder", log);
