@@ -2316,6 +2316,7 @@ namespace Submittal_Document
             this.checkBoxCopyToClipBoard.TabIndex = 7;
             this.checkBoxCopyToClipBoard.Text = "Copy to clipboard";
             this.checkBoxCopyToClipBoard.UseVisualStyleBackColor = true;
+            this.checkBoxCopyToClipBoard.CheckedChanged += new System.EventHandler(this.checkBoxCopyToClipBoard_CheckedChanged);
             // 
             // btnCancel
             // 
