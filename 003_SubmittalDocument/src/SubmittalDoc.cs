@@ -1246,7 +1246,7 @@ namespace Submittal_Document
                                                             // the built-in position below is used.
                                                             if (datefield != "")
                                                             {
-                                                                dx = Convert.ToSingle(datefield.Substring(0, (datefield.IndexOf(",") - 1)));
+                                                                dx = Convert.ToSingle(datefield.Substring(0, datefield.IndexOf(",")));
                                                                 spaceindex = datefield.IndexOf(",");
                                                                 datefield = datefield.Substring(spaceindex + 1, datefield.Length - (spaceindex + 1));
                                                                 dy = Convert.ToSingle(datefield.Substring(0, datefield.IndexOf(",")));
@@ -1279,7 +1279,7 @@ namespace Submittal_Document
                                                             string datefield0 = iniCoordinate.GetValue("Titlefield", "SubmittalDocCoverPageFieldsPosition");
                                                             if (datefield0 != "")
                                                             {
-                                                                tx = Convert.ToSingle(datefield0.Substring(0, (datefield0.IndexOf(",") - 1)));
+                                                                tx = Convert.ToSingle(datefield0.Substring(0, datefield0.IndexOf(",")));
                                                                 spaceindex = datefield0.IndexOf(",");
                                                                 datefield0 = datefield0.Substring(spaceindex + 1, datefield0.Length - (spaceindex + 1));
                                                                 ty = Convert.ToSingle(datefield0.Substring(0, datefield0.IndexOf(",")));
@@ -1312,7 +1312,7 @@ namespace Submittal_Document
                                                             string clientname = iniCoordinate.GetValue("Title2field", "SubmittalDocCoverPageFieldsPosition");
                                                             if (clientname != "")
                                                             {
-                                                                cpx = Convert.ToSingle(clientname.Substring(0, (clientname.IndexOf(",") - 1)));
+                                                                cpx = Convert.ToSingle(clientname.Substring(0, clientname.IndexOf(",")));
                                                                 spaceindex = clientname.IndexOf(",");
                                                                 clientname = clientname.Substring(spaceindex + 1, clientname.Length - (spaceindex + 1));
                                                                 cpy = Convert.ToSingle(clientname.Substring(0, clientname.IndexOf(",")));
@@ -1346,7 +1346,7 @@ namespace Submittal_Document
                                                             string clientname2 = iniCoordinate.GetValue("ClientNanefield", "SubmittalDocCoverPageFieldsPosition");
                                                             if (clientname2 != "")
                                                             {
-                                                                cnx = Convert.ToSingle(clientname2.Substring(0, (clientname2.IndexOf(",") - 1)));
+                                                                cnx = Convert.ToSingle(clientname2.Substring(0, clientname2.IndexOf(",")));
                                                                 spaceindex = clientname2.IndexOf(",");
                                                                 clientname2 = clientname2.Substring(spaceindex + 1, clientname2.Length - (spaceindex + 1));
                                                                 cny = Convert.ToSingle(clientname2.Substring(0, clientname2.IndexOf(",")));
@@ -1380,7 +1380,7 @@ namespace Submittal_Document
                                                             string address1 = iniCoordinate.GetValue("Address1field", "SubmittalDocCoverPageFieldsPosition");
                                                             if (address1 != "")
                                                             {
-                                                                adx = Convert.ToSingle(address1.Substring(0, (address1.IndexOf(",") - 1)));
+                                                                adx = Convert.ToSingle(address1.Substring(0, address1.IndexOf(",")));
                                                                 spaceindex = address1.IndexOf(",");
                                                                 address1 = address1.Substring(spaceindex + 1, address1.Length - (spaceindex + 1));
                                                                 ady = Convert.ToSingle(address1.Substring(0, address1.IndexOf(",")));
@@ -1414,7 +1414,7 @@ namespace Submittal_Document
                                                             string address2 = iniCoordinate.GetValue("Address2field", "SubmittalDocCoverPageFieldsPosition");
                                                             if (address2 != "")
                                                             {
-                                                                ad2x = Convert.ToSingle(address2.Substring(0, (address2.IndexOf(",") - 1)));
+                                                                ad2x = Convert.ToSingle(address2.Substring(0, address2.IndexOf(",")));
                                                                 spaceindex = address2.IndexOf(",");
                                                                 address2 = address2.Substring(spaceindex + 1, address2.Length - (spaceindex + 1));
                                                                 ad2y = Convert.ToSingle(address2.Substring(0, address2.IndexOf(",")));
@@ -1448,7 +1448,7 @@ namespace Submittal_Document
                                                             string address3 = iniCoordinate.GetValue("Address3field", "SubmittalDocCoverPageFieldsPosition");
                                                             if (address3 != "")
                                                             {
-                                                                ad3x = Convert.ToSingle(address3.Substring(0, (address3.IndexOf(",") - 1)));
+                                                                ad3x = Convert.ToSingle(address3.Substring(0, address3.IndexOf(",")));
                                                                 spaceindex = address3.IndexOf(",");
                                                                 address3 = address3.Substring(spaceindex + 1, address3.Length - (spaceindex + 1));
                                                                 ad3y = Convert.ToSingle(address3.Substring(0, address3.IndexOf(",")));
@@ -1478,7 +1478,7 @@ namespace Submittal_Document
                                                             string projectfield = iniCoordinate.GetValue("ProjectNumfield", "SubmittalDocCoverPageFieldsPosition");
                                                             if (projectfield != "")
                                                             {
-                                                                dx = Convert.ToSingle(projectfield.Substring(0, (projectfield.IndexOf(",") - 1)));
+                                                                dx = Convert.ToSingle(projectfield.Substring(0, projectfield.IndexOf(",")));
                                                                 spaceindex = projectfield.IndexOf(",");
                                                                 projectfield = projectfield.Substring(spaceindex + 1, projectfield.Length - (spaceindex + 1));
                                                                 dy = Convert.ToSingle(projectfield.Substring(0, projectfield.IndexOf(",")));
