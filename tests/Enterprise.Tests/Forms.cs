@@ -46,7 +46,7 @@ namespace Enterprise.Tests
                     break;
                 Thread.Sleep(200);
             }
-            bool closed = !thread.IsAlive;
+            bool closed = thread.Join(1000);
             if (!closed)
             {
                 try { form.Invoke(new Action(form.Close)); }
