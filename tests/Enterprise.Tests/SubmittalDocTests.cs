@@ -138,10 +138,10 @@ namespace Enterprise.Tests
             return folder;
         }
 
-        static string[] ListSettings(string folder, string action)
+        static string[] ListSettings(string folder, string action, string list = "list")
         {
             return Settings(folder, action, "DocumentDatabasedbconndbfProvider=VFPOLEDB.1;Data Source={0};", "DataLocation=" + folder,
-                "DocumentDatabaseDbfFileName=list", "PDFfilenameout=" + folder + "/out.pdf", "Date=December 14, 2026", "ProjectNum=PRJ-77",
+                "DocumentDatabaseDbfFileName=" + list, "PDFfilenameout=" + folder + "/out.pdf", "Date=December 14, 2026", "ProjectNum=PRJ-77",
                 "Company=Acme Mechanical", "ClientNane=City Hospital", "Title=East Wing", "CutsheetNoType=Y", "IncludeAllItems=No",
                 "Show_Top_Part_Number=Yes", "Show_Page_Number=Yes", "show_Partnumber=Yes", "show_Manufacturer=Yes", "CreateTxtforMissingFiles=Yes");
         }
@@ -168,6 +168,27 @@ namespace Enterprise.Tests
             string log = File.ReadAllText(Temp + "SubmittalDocLog.txt");
             Assert.Contains("Success", log);
             Assert.Contains("File generated successfully..!", log);
+        }
+
+        [Fact]
+        public void ADmmCoverLineIsStampedAtTheSetPositions()
+        {
+            string folder = ListFolder();
+            Pdf(Path.Combine(folder, "docs", "cover.pdf"), "Cover", 1);
+            Data.Sqlite(Path.Combine(folder, "Items.accdb"), "insert into Items(ItemPartNo, DisplayPtNum) values('DMM-CSP-COVER', 'Cover')");
+            Data.Dbf(Path.Combine(folder, "dmm.dbf"), new[] { "WORKNUM:C:10", "LCT:N:4", "MORE:C:1", "PARTNUM:C:20", "IMAGE:C:80", "IMAGEHTTP:C:60",
+                "FDESC:C:60", "FDESC2:C:60", "IMAGECSTPT:L:1", "TOC:L:1", "BOM:C:1", "NOCUTSHEET:L:1", "IMAGESTRPG:N:4", "IMAGEPGCNT:N:4" },
+                new object[] { "J1", 1, "P", "DMM-CSP-COVER", Path.Combine(folder, "docs", "cover.pdf"), "", "Cover|Cover page", "COVER PAGE", true, false, "", false, null, null },
+                new object[] { "J1", 2, "P", "PUMP-100", "", "", "Pump 100|Centrifugal pump", "", true, false, "", false, null, null });
+            File.WriteAllLines(Temp + "SubmittalDocCoverPageFieldsPostion.ini", new[] { "[SubmittalDocCoverPageFieldsPosition]",
+                "Datefield=400,700,14,Helvetica", "Titlefield=300,500,18,Helvetica" });
+
+            Run(ListSettings(folder, "create submittal doc", "dmm"));
+            File.Delete(Temp + "SubmittalDocCoverPageFieldsPostion.ini");
+
+            string[] cover = Lines(Data.PdfText(Path.Combine(folder, "out.pdf")));
+            Assert.Equal(new[] { "Cover sheet 1", "December 14, 2026", "East Wing", "City Hospital" }, cover.Take(4));
+            Assert.Contains("Pump 100 Centrifugal pump 3", cover);
         }
 
         [Fact]
