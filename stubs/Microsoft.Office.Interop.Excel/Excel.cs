@@ -178,7 +178,6 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public object Formula
         {
-            get { return range.FirstCell().HasFormula ? "=" + range.FirstCell().FormulaA1 : range.FirstCell().Value; }
             set
             {
                 string text = value as string;

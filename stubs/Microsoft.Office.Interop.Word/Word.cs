@@ -322,7 +322,6 @@ namespace Microsoft.Office.Interop.Word
 
         public WdParagraphAlignment Alignment
         {
-            get { return WdParagraphAlignment.wdAlignParagraphLeft; }
             set
             {
                 W.JustificationValues justification = value == WdParagraphAlignment.wdAlignParagraphCenter ? W.JustificationValues.Center
@@ -339,7 +338,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>
         /// Kept plain: the text keeps its reading order.
         /// </summary>
-        public WdReadingOrder ReadingOrder { get; set; }
+        public WdReadingOrder ReadingOrder { set { } }
     }
 
     public class Columns
@@ -518,7 +517,6 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         public int Enable
         {
-            get { return table.GetFirstChild<W.TableProperties>().TableBorders == null ? 0 : 1; }
             set
             {
                 table.GetFirstChild<W.TableProperties>().TableBorders = value == 0 ? null : new W.TableBorders(

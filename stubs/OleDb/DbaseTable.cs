@@ -59,7 +59,7 @@ namespace System.Data.OleDb
                             values[i] = trimmed == "" ? DBNull.Value : (object)double.Parse(trimmed, CultureInfo.InvariantCulture);
                             break;
                         case 'L':
-                            values[i] = "TtYy".Contains(trimmed) && trimmed != "" ? true : "FfNn".Contains(trimmed) && trimmed != "" ? (object)false : DBNull.Value;
+                            values[i] = trimmed == "" || trimmed == "?" ? DBNull.Value : (object)"TtYy".Contains(trimmed);
                             break;
                         case 'D':
                             DateTime date;
