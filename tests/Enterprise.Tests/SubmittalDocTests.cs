@@ -241,18 +241,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void UnknownActionIsAnInvalidFile()
-        {
-            File.WriteAllLines(Temp + "SubmittalDoc.ini", new[] { "[SubmittalDoc]", "Action=unknown" });
-
-            string log = Forms.Run(() => new SubmittalDoc(), text => text.Contains("Invalid file..!")).Log;
-
-            Assert.Contains("Reading SubmittalDoc.ini file.", log);
-            Assert.Contains("Invalid file..!", log);
-        }
-
-        [Fact]
-        public void CopyToClipboardAndExit()
+        public void UnknownActionIsAnInvalidFileAndTheWindowsControlsWork()
         {
             File.WriteAllLines(Temp + "SubmittalDoc.ini", new[] { "[SubmittalDoc]", "Action=unknown" });
             string copied = null;
@@ -270,6 +259,8 @@ namespace Enterprise.Tests
                 return true;
             });
 
+            Assert.Contains("Reading SubmittalDoc.ini file.", run.Log);
+            Assert.Contains("Invalid file..!", run.Log);
             Assert.Contains("Invalid file..!", copied);
             Assert.True(run.Closed);
         }
