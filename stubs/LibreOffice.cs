@@ -10,14 +10,17 @@ namespace Microsoft.Office.Interop
     internal static class LibreOffice
     {
         /// <summary>
-        /// Converts the document at source into a PDF at target.
+        /// Converts a document into a PDF at target: write puts the document, as a file of the
+        /// given extension, at the path it is handed.
         /// </summary>
-        public static void ConvertToPdf(string source, string target)
+        public static void ConvertToPdf(string extension, Action<string> write, string target)
         {
             string folder = Path.Combine(Path.GetTempPath(), "soffice-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
             {
+                string source = Path.Combine(folder, "document" + extension);
+                write(source);
                 ProcessStartInfo start = new ProcessStartInfo("soffice")
                 {
                     Arguments = "-env:UserInstallation=file://" + folder + "/profile --headless --convert-to pdf --outdir \"" + folder + "\" \"" + source + "\"",
@@ -32,7 +35,7 @@ namespace Microsoft.Office.Interop
                     process.WaitForExit();
                     string pdf = Path.Combine(folder, Path.GetFileNameWithoutExtension(source) + ".pdf");
                     if (!File.Exists(pdf))
-                        throw new IOException("LibreOffice did not convert " + source + ": " + errors);
+                        throw new IOException("LibreOffice did not convert " + target + ": " + errors);
                     File.Copy(pdf, target, true);
                 }
             }

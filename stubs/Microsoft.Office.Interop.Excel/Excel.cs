@@ -78,16 +78,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public void ExportAsFixedFormat(XlFixedFormatType Type, object Filename)
         {
-            string copy = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(Convert.ToString(Filename)) + "-" + Guid.NewGuid().ToString("N") + ".xlsx");
-            Save(copy);
-            try
-            {
-                LibreOffice.ConvertToPdf(copy, Convert.ToString(Filename));
-            }
-            finally
-            {
-                File.Delete(copy);
-            }
+            LibreOffice.ConvertToPdf(".xlsx", Save, Convert.ToString(Filename));
         }
 
         public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)

@@ -164,20 +164,9 @@ namespace Microsoft.Office.Interop.Word
                 return;
             }
             if (package == null)
-            {
-                LibreOffice.ConvertToPdf(source, target);
-                return;
-            }
-            string copy = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(target) + "-" + Guid.NewGuid().ToString("N") + ".docx");
-            Write(copy);
-            try
-            {
-                LibreOffice.ConvertToPdf(copy, target);
-            }
-            finally
-            {
-                File.Delete(copy);
-            }
+                LibreOffice.ConvertToPdf(Path.GetExtension(source), copy => File.Copy(source, copy), target);
+            else
+                LibreOffice.ConvertToPdf(".docx", Write, target);
         }
 
         public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
