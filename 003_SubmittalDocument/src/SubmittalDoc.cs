@@ -1903,11 +1903,25 @@ namespace Submittal_Document
             var fs = new FileStream(sWebRootFolder, FileMode.Create);
             var doc = new Document(PageSize.A4);
             var parser = new HtmlWorker(doc);
+            parser.Style = HeadingSizes();
             PdfWriter.GetInstance(doc, fs);
             doc.Open();
             parser.Parse(sr);
             doc.Close();
             return sWebRootFolder;
+        }
+
+        /// <summary>
+        /// The heading sizes of iTextSharp's HTML parser (h2 18 pt, h3 14 pt, h6 8 pt), which
+        /// iTextSharp.LGPLv2.Core's HtmlWorker would otherwise take as 5, 4 and 1 pt.
+        /// </summary>
+        static StyleSheet HeadingSizes()
+        {
+            var style = new StyleSheet();
+            style.LoadTagStyle("h2", "size", "18pt");
+            style.LoadTagStyle("h3", "size", "14pt");
+            style.LoadTagStyle("h6", "size", "8pt");
+            return style;
         }
 
         public string CreateTOC(string strData)
@@ -1919,6 +1933,7 @@ namespace Submittal_Document
             var fs = new FileStream(sWebRootFolder, FileMode.Create);
             var doc = new Document(PageSize.A4);
             var parser = new HtmlWorker(doc);
+            parser.Style = HeadingSizes();
             PdfWriter.GetInstance(doc, fs);
             doc.Open();
             parser.Parse(sr);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Enterprise.Tests
 {
@@ -97,15 +98,25 @@ namespace Enterprise.Tests
         /// <summary>
         /// The text of a PDF, as pdftotext (poppler-utils) reads it.
         /// </summary>
-        public static string PdfText(string path)
+        public static string PdfText(string path, string options = "-layout")
         {
-            ProcessStartInfo start = new ProcessStartInfo("pdftotext", "-layout \"" + path + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
+            ProcessStartInfo start = new ProcessStartInfo("pdftotext", options + " \"" + path + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return output;
             }
+        }
+
+        /// <summary>
+        /// The font size in points of the first occurrence of a word in a PDF: the height of its
+        /// box from pdftotext -bbox, over Helvetica's ascent plus descent (0.718 + 0.207).
+        /// </summary>
+        public static double PdfFontSize(string path, string word)
+        {
+            Match box = Regex.Match(PdfText(path, "-bbox"), "yMin=\"([0-9.]+)\" xMax=\"[0-9.]+\" yMax=\"([0-9.]+)\">" + word + "</word>");
+            return Math.Round((double.Parse(box.Groups[2].Value, CultureInfo.InvariantCulture) - double.Parse(box.Groups[1].Value, CultureInfo.InvariantCulture)) / 0.925);
         }
 
         public static object Get(object form, string field)
