@@ -16,15 +16,7 @@ namespace Enterprise.Tests
         [Fact]
         public void WithoutSettingsFileLogsAndWritesNoResult()
         {
-            File.Delete(Temp + "Load Excel.ini");
-            File.Delete(Temp + "Load Excel - Out.ini");
-
-            string log = Forms.Run(() => new ExcelUtility(), text => text.Contains("Ini File Not Found in Temp Folder")).Log;
-
-            Assert.StartsWith("Application Started...", log);
-            Assert.Contains("Ini File Not Found in Temp Folder", log);
-            Assert.True(File.Exists(Temp + alarm::WordUtility.ExceptionDAL.Errorfilename));
-            Assert.False(File.Exists(Temp + "Load Excel - Out.ini"));
+            Forms.RunWithoutSettings(() => new ExcelUtility(), "Load Excel.ini", "Load Excel - Out.ini", () => alarm::WordUtility.ExceptionDAL.Errorfilename);
         }
 
         /// <summary>

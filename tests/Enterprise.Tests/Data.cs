@@ -110,13 +110,15 @@ namespace Enterprise.Tests
         }
 
         /// <summary>
-        /// The font size in points of the first occurrence of a word in a PDF: the height of its
+        /// The font size in points of the first occurrence of each word in a PDF: the height of its
         /// box from pdftotext -bbox, over Helvetica's ascent plus descent (0.718 + 0.207).
         /// </summary>
-        public static double PdfFontSize(string path, string word)
+        public static double[] PdfFontSizes(string path, params string[] words)
         {
-            Match box = Regex.Match(PdfText(path, "-bbox"), "yMin=\"([0-9.]+)\" xMax=\"[0-9.]+\" yMax=\"([0-9.]+)\">" + word + "</word>");
-            return Math.Round((double.Parse(box.Groups[2].Value, CultureInfo.InvariantCulture) - double.Parse(box.Groups[1].Value, CultureInfo.InvariantCulture)) / 0.925);
+            string boxes = PdfText(path, "-bbox");
+            return words.Select(word => Regex.Match(boxes, "yMin=\"([0-9.]+)\" xMax=\"[0-9.]+\" yMax=\"([0-9.]+)\">" + word + "</word>"))
+                .Select(box => Math.Round((double.Parse(box.Groups[2].Value, CultureInfo.InvariantCulture) - double.Parse(box.Groups[1].Value, CultureInfo.InvariantCulture)) / 0.925))
+                .ToArray();
         }
 
         public static object Get(object form, string field)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -56,6 +57,25 @@ namespace Enterprise.Tests
             if (error != null)
                 throw error;
             return (log, closed);
+        }
+
+        /// <summary>
+        /// Runs a program's form with neither its settings file nor its result file in the temp
+        /// folder: it logs that the settings file is missing, writes its error log (named by
+        /// errorFile once it has run) and no result file.
+        /// </summary>
+        public static void RunWithoutSettings(Func<Form> create, string settings, string result, Func<string> errorFile)
+        {
+            string temp = Path.GetTempPath();
+            File.Delete(temp + settings);
+            File.Delete(temp + result);
+
+            string log = Run(create, text => text.Contains("Ini File Not Found in Temp Folder")).Log;
+
+            Assert.StartsWith("Application Started...", log);
+            Assert.Contains("Ini File Not Found in Temp Folder", log);
+            Assert.True(File.Exists(temp + errorFile()));
+            Assert.False(File.Exists(temp + result));
         }
 
         public static string Log(Control form)

@@ -164,7 +164,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "December 14, 2026", "Project No. PRJ-77", "Acme Mechanical", "Equipment Submittal for the Project", "City Hospital", "East Wing",
                 "Table of Contents", "Part Number Description Page", "Pump 100 Centrifugal pump 2", "Valve 200 Gate valve 5", "Note 400 Listed only" }.Concat(ItemPages),
                 Lines(Data.PdfText(Path.Combine(folder, "out.pdf"))));
-            Assert.Equal(new[] { 18.0, 14, 8, 8 }, new[] { "Equipment", "Contents", "Number", "Centrifugal" }.Select(word => Data.PdfFontSize(Path.Combine(folder, "out.pdf"), word)));
+            Assert.Equal(new[] { 18.0, 14, 8, 8 }, Data.PdfFontSizes(Path.Combine(folder, "out.pdf"), "Equipment", "Contents", "Number", "Centrifugal"));
             Assert.Contains("Project J1  Line 3 GHOST-300", File.ReadAllText(Directory.GetFiles(Temp, "Submittal_*.txt").Single()));
             string log = File.ReadAllText(Temp + "SubmittalDocLog.txt");
             Assert.Contains("Success", log);

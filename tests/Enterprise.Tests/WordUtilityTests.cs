@@ -21,15 +21,7 @@ namespace Enterprise.Tests
         [Fact]
         public void WithoutSettingsFileLogsAndWritesNoResult()
         {
-            File.Delete(Temp + "load Word.ini");
-            File.Delete(Temp + "load Word - out.ini");
-
-            string log = Forms.Run(() => new WordUtility.WordUtility(), text => text.Contains("Ini File Not Found in Temp Folder")).Log;
-
-            Assert.StartsWith("Application Started...", log);
-            Assert.Contains("Ini File Not Found in Temp Folder", log);
-            Assert.True(File.Exists(Temp + WordUtility.ExceptionDAL.Errorfilename));
-            Assert.False(File.Exists(Temp + "load Word - out.ini"));
+            Forms.RunWithoutSettings(() => new WordUtility.WordUtility(), "load Word.ini", "load Word - out.ini", () => WordUtility.ExceptionDAL.Errorfilename);
         }
 
         static Paragraph Line(params string[] runs)
