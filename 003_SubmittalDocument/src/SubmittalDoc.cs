@@ -43,6 +43,11 @@ namespace Submittal_Document
         /// here: the project and line, the source path, and an optional reason.
         /// </summary>
         List<string> listOfBadFiles = new List<string>();
+        /// <summary>
+        /// The timer that closes the app after a clean run, kept here so that it is not collected
+        /// before it fires.
+        /// </summary>
+        System.Threading.Timer closeTimer;
         private System.ComponentModel.IContainer components = null;
 
         public SubmittalDoc()
@@ -372,13 +377,13 @@ namespace Submittal_Document
                         haserrorOccured = true;
                         ex.Message.ToString();
                     }
-                    if (!haserrorOccured)
+                    if (!haserrorOccured && showResult.ToLower() != "yes")
                     {
                         StartTimer();
                     }
-                    // The preview PDF is only built when Optionshowresult is "yes". StartTimer may
-                    // already have been called above, which means the app can close 15 seconds
-                    // later while this section is still running.
+                    // The preview PDF is only built when Optionshowresult is "yes". Then the timer
+                    // starts only after it, so the app does not close while the PDF is still being
+                    // built, uploaded or mailed.
                     if (showResult.ToLower() == "yes")
                     {
                         DisplayLogsInWindow("Start generating PDF file..!");
@@ -852,8 +857,8 @@ namespace Submittal_Document
                             // counterpn is a comma-joined list of part numbers already printed, so
                             // each part number is printed only once per run. Because a part number
                             // could be a substring of another entry, the check is for the number
-                            // followed by a comma.
-                            int bomexists = counterpn.IndexOf(Partnumber + ",");
+                            // between commas.
+                            int bomexists = ("," + counterpn).IndexOf("," + Partnumber + ",");
                             // The proposal line is left out when there is no explicit output name
                             // and no bill of materials was asked for.
                             if (filenameout == "" && Partnumber == "DMM-CSP-PROPOSAL" && bom == "No")
@@ -872,7 +877,7 @@ namespace Submittal_Document
                             string checkpart = Convert.ToString(odt.Rows[i]["PARTNUM"]);
                             if (checkpart != "")
                             {
-                                whichexcel = checkpart.Substring(0, 3);
+                                whichexcel = (checkpart + "   ").Substring(0, 3);
                             }
                             else
                             {
@@ -911,7 +916,7 @@ namespace Submittal_Document
                             // LBR parts are never printed. Rows that are not printed fall to the
                             // else branch, where only a TOC line without a page number may be
                             // written.
-                            if (Partnumber != "" & CSTPT & foundpartnumber && Partnumber.Substring(0, 3) != "LBR")
+                            if (Partnumber != "" & CSTPT & foundpartnumber && (Partnumber + "   ").Substring(0, 3) != "LBR")
                             {
                                 counterpn = counterpn + Partnumber + ",";
                                 DisplayLogsInWindow("Item Part Number is: " + Partnumber);
@@ -1006,10 +1011,10 @@ namespace Submittal_Document
                                             try
                                             {
                                                 string subitemnum1 = drow.Field<string>("ItemPartNo");
-                                                // This requires ItemPartNo to have at least 7
-                                                // characters. DMM-CSP documents are copied without
-                                                // the top part-number stamp.
-                                                string subitemnum = subitemnum1.Substring(0, 7);
+                                                // Padding with spaces lets Substring(0, 7) work for
+                                                // short part numbers. DMM-CSP documents are copied
+                                                // without the top part-number stamp.
+                                                string subitemnum = (subitemnum1 + "       ").Substring(0, 7);
                                                 if (subitemnum == "DMM-CSP") writecutsheetpages = false;
                                                 if (Dnopartnumber)
                                                 {
@@ -1071,7 +1076,7 @@ namespace Submittal_Document
                                                         if (fname.StartsWith("http:") || fname.StartsWith("https:"))
                                                             filepathandname = drow.Field<string>("SourcePath") + drow.Field<string>("DocumentName");
                                                         else if (COVERIMAGEHTTP.Length > 0)
-                                                            filepathandname = COVERHTTP;
+                                                            filepathandname = COVERIMAGEHTTP;
                                                         else
                                                             filepathandname = highlevelpath + drow.Field<string>("SourcePath") + drow.Field<string>("DocumentName");
                                                     }
@@ -1135,14 +1140,15 @@ namespace Submittal_Document
                                                 }
 
                                                 // Lower-casing the whole path keeps the http check
-                                                // and extension check case-insensitive. It also
-                                                // changes the URL that is downloaded.
-                                                filepathandname = filepathandname.ToLower();
+                                                // and extension check case-insensitive. A web
+                                                // address is downloaded as it was written, since
+                                                // web servers may tell case apart.
                                                 orignamepathpath = filepathandname;
+                                                filepathandname = filepathandname.ToLower();
                                                 sourcepath = orignamepathpath;
                                                 if (filepathandname.StartsWith("http:") || filepathandname.StartsWith("https:"))
                                                 {
-                                                    filepathandname = DownloadFile(filepathandname);
+                                                    filepathandname = DownloadFile(orignamepathpath);
                                                 }
 
                                                 string extension = Path.GetExtension(filepathandname);
@@ -1625,7 +1631,11 @@ namespace Submittal_Document
                                             catch (Exception)
                                             {
                                                 // The file is skipped, the run goes on, and no TOC
-                                                // entry is written for it.
+                                                // entry is written for it. Its reader, its copy's
+                                                // file and the database connection are released.
+                                                if (srcReader != null) srcReader.Close();
+                                                if (writer != null) writer.Os.Close();
+                                                ole_con.Close();
                                                 listOfBadFiles.Add("Project " + WORKNUM + "  Line " + LCT + " " + StrErrText + DatasPart);
                                                 if (strErrText.IndexOf("Error") > 0)
                                                 {
@@ -1807,7 +1817,7 @@ namespace Submittal_Document
                         DataTable dt = new DataTable();
                         dt = ReadExcel(filePath);
                         // For each spreadsheet row, the part is updated if it exists and added if
-                        // not. Per-row results are not reported.
+                        // not. A row that the database does not take is reported and fails the run.
                         if (dt.Rows.Count > 0)
                         {
                             int key = 0;
@@ -1842,18 +1852,27 @@ namespace Submittal_Document
                                 {
                                     val = AddNewItem(manufacturer, DisplayPtNum, partnumber, description, sourcepath, documentfilename, startpageno, pagecnt, pctreduc, specialinst, http, desc1, omman, ommanpath, desc2);
                                 }
+                                if (!val)
+                                {
+                                    haserrorOccured = true;
+                                    DisplayErrorLogsInWindow("Item Part " + partnumber + " Failed..!!");
+                                }
                             }
                             // key here belongs to the last row only, so the message describes only
-                            // that row.
-                            if (key != 0)
+                            // that row, and is left out when any row failed.
+                            if (haserrorOccured)
+                            {
+                                ProgressBarStop(this.progressBar1);
+                            }
+                            else if (key != 0)
                             {
                                 DisplayLogsInWindow("Item Part updated successfully..!!");
-                                progressBar1.MarqueeAnimationSpeed = 0;
+                                ProgressBarStop(this.progressBar1);
                             }
                             else
                             {
                                 DisplayLogsInWindow("Item Part added successfully..!!");
-                                progressBar1.MarqueeAnimationSpeed = 0;
+                                ProgressBarStop(this.progressBar1);
                             }
                         }
 
@@ -1943,7 +1962,8 @@ namespace Submittal_Document
 
         /// <summary>
         /// Appends every page of each input in list order to OutFile, and deletes each input after
-        /// it is copied. An input that fails to open is skipped silently and left on disk.
+        /// it is copied. An input that fails to open is skipped silently and left on disk; this is
+        /// how the cover, queued once for each item, is copied only once.
         /// </summary>
         public static void Merge(List<string> InFiles, string OutFile)
         {
@@ -1977,6 +1997,7 @@ namespace Submittal_Document
                     catch (Exception ex)
                     {
                         ex.Message.ToString();
+                        if (reader != null) reader.Close();
                     }
                 });
             }
@@ -2127,7 +2148,7 @@ namespace Submittal_Document
             {
                 DisplayLogsInWindow("");
                 DisplayLogsInWindow("Application will be closed automatically");
-                System.Threading.Timer t = new System.Threading.Timer(timerC, null, 15000, 15000);
+                closeTimer = new System.Threading.Timer(timerC, null, 15000, 15000);
             }
             catch (Exception ex)
             {
@@ -2140,8 +2161,8 @@ namespace Submittal_Document
         }
 
         /// <summary>
-        /// Reads Sheet1 of the workbook with the first row as headers. Any error gives an empty
-        /// table, which the import treats as nothing to do.
+        /// Reads Sheet1 of the workbook with the first row as headers. An error, such as a missing
+        /// workbook or sheet, is passed on to the import, which reports it.
         /// </summary>
         public DataTable ReadExcel(string fileName)
         {
@@ -2165,6 +2186,7 @@ namespace Submittal_Document
                 catch (Exception ex)
                 {
                     ex.Message.ToString();
+                    throw;
                 }
             }
 

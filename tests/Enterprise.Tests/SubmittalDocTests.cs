@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
@@ -116,26 +117,52 @@ namespace Enterprise.Tests
 
             Run(Settings(folder, "add/edit", item.Concat(new[] { "Description=Pump, revised", "Optionshowresult=no" }).ToArray()));
             Assert.Equal("1|Pump, revised", Data.Sqlite(Path.Combine(folder, "Items.accdb"), "select key, Description from Items"));
+
+            // A web source that takes longer to fetch than the 15 s after which the window closes.
+            HttpListener slow = new HttpListener();
+            slow.Prefixes.Add("http://127.0.0.1:8001/");
+            slow.Start();
+            slow.BeginGetContext(result =>
+            {
+                HttpListenerContext context = slow.EndGetContext(result);
+                Thread.Sleep(18000);
+                byte[] bytes = File.ReadAllBytes(Path.Combine(folder, "docs", "pumps", "p100.pdf"));
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }, null);
+            File.Delete(pdf);
+            Run(Settings(folder, "add/edit", "PartNumber=PUMP-100", "LowlevelDataPath=http://127.0.0.1:8001/p100.pdf", "Optionshowresult=yes"));
+            slow.Stop();
+            Assert.Contains("Pump sheet 3", Data.PdfText(Directory.GetFiles(Temp, "Submittal_*.pdf").Single()));
         }
 
         /// <summary>
-        /// Items for both documents, and a list of four lines ordered by LCT: the pump, the valve,
-        /// a part with no Items record and a line shown in the table of contents only.
+        /// Items for both documents, and a list of five lines ordered by LCT: the pump, the valve
+        /// (its line links a copy on the web server that Web starts), two parts with no Items
+        /// record (a short one, and the tail of the pump's number) and a line shown in the table
+        /// of contents only.
         /// </summary>
         static string ListFolder()
         {
             string folder = Folder();
+            Pdf(Path.Combine(folder, "web", "Valves", "V200.pdf"), "Valve", 2);
             Data.Sqlite(Path.Combine(folder, "Items.accdb"), "insert into Items(ItemPartNo, Manufacturer, DisplayPtNum, SourcePath, DocumentName) values" +
-                "('PUMP-100', 'Acme', 'P 100', '/pumps/', 'p100.pdf'), ('VALVE-200', 'Valvco', 'V 200', '/valves/', 'v200.pdf')");
+                "('PUMP-100', 'Acme', 'P 100', '/pumps/', 'p100.pdf'), ('V-200', 'Valvco', 'V 200', '/valves/', 'v200.pdf')");
             Data.Dbf(Path.Combine(folder, "list.dbf"), new[] { "WORKNUM:C:10", "LCT:N:4", "MORE:C:1", "PARTNUM:C:20", "IMAGE:C:60", "IMAGEHTTP:C:60",
                 "FDESC:C:60", "FDESC2:C:60", "IMAGECSTPT:L:1", "TOC:L:1", "BOM:C:1", "NOCUTSHEET:L:1", "IMAGESTRPG:N:4", "IMAGEPGCNT:N:4" },
-                new object[] { "J1", 3, "P", "GHOST-300", "", "", "Ghost 300|Missing part", "", true, false, "", false, null, null },
+                new object[] { "J1", 3, "P", "GH", "", "", "Ghost 300|Missing part", "", true, false, "", false, null, null },
                 new object[] { "J1", 1, "P", "PUMP-100", "", "", "Pump 100|Centrifugal pump", "", true, false, "", false, null, null },
                 new object[] { "J1", 4, "P", "NOTE-400", "", "", "Note 400|Listed only", "", false, true, "", false, null, null },
-                new object[] { "J1", 2, "P", "VALVE-200", "", "", "Valve 200|Gate valve", "", true, false, "", false, null, null });
+                new object[] { "J1", 5, "P", "MP-100", "", "", "Tail 100|Missing part", "", true, false, "", false, null, null },
+                new object[] { "J1", 2, "P", "V-200", "", "http://127.0.0.1:8000/Valves/V200.pdf", "Valve 200|Gate valve", "", true, false, "", false, null, null });
             foreach (string file in Directory.GetFiles(Temp, "Submittal_*.txt").Concat(new[] { Temp + "SubmittalDocLog.txt" }))
                 File.Delete(file);
             return folder;
+        }
+
+        static Process Web(string folder)
+        {
+            return Server("-m http.server 8000 --bind 127.0.0.1 -d " + Path.Combine(folder, "web"), 8000, Path.Combine(folder, "web.log"));
         }
 
         static string[] ListSettings(string folder, string action, string list = "list")
@@ -159,13 +186,19 @@ namespace Enterprise.Tests
         {
             string folder = ListFolder();
 
-            Run(ListSettings(folder, "create submittal doc"));
+            using (Process web = Web(folder))
+            {
+                Run(ListSettings(folder, "create submittal doc"));
+                web.Kill();
+            }
 
             Assert.Equal(new[] { "December 14, 2026", "Project No. PRJ-77", "Acme Mechanical", "Equipment Submittal for the Project", "City Hospital", "East Wing",
                 "Table of Contents", "Part Number Description Page", "Pump 100 Centrifugal pump 2", "Valve 200 Gate valve 5", "Note 400 Listed only" }.Concat(ItemPages),
                 Lines(Data.PdfText(Path.Combine(folder, "out.pdf"))));
             Assert.Equal(new[] { 18.0, 14, 8, 8 }, Data.PdfFontSizes(Path.Combine(folder, "out.pdf"), "Equipment", "Contents", "Number", "Centrifugal"));
-            Assert.Contains("Project J1  Line 3 GHOST-300", File.ReadAllText(Directory.GetFiles(Temp, "Submittal_*.txt").Single()));
+            string missing = File.ReadAllText(Directory.GetFiles(Temp, "Submittal_*.txt").Single());
+            Assert.Contains("Project J1  Line 3 GH\r\n", missing);
+            Assert.Contains("Project J1  Line 5 MP-100", missing);
             string log = File.ReadAllText(Temp + "SubmittalDocLog.txt");
             Assert.Contains("Success", log);
             Assert.Contains("File generated successfully..!", log);
@@ -197,7 +230,11 @@ namespace Enterprise.Tests
         {
             string folder = ListFolder();
 
-            Run(ListSettings(folder, "view"));
+            using (Process web = Web(folder))
+            {
+                Run(ListSettings(folder, "view"));
+                web.Kill();
+            }
 
             Assert.Equal(ItemPages, Lines(Data.PdfText(Path.Combine(folder, "out.pdf"))));
         }
@@ -229,6 +266,12 @@ namespace Enterprise.Tests
             Run(settings);
             Assert.Equal("1|Pump, revised\n2|Valve", Data.Sqlite(Path.Combine(folder, "Items.accdb"), "select key, Description from Items"));
             Assert.Contains("Item Part VALVE-200", File.ReadAllText(Temp + "SubmittalDocLog.txt"));
+
+            // A workbook that isn't there, and rows that the database doesn't take, are failures.
+            File.WriteAllLines(Temp + "SubmittalDoc.ini", Settings(folder, "importlist", "ImportFilePathandFileName=" + folder + "/none.xlsx"));
+            Assert.Contains("Something went wrong", Forms.Run(() => new SubmittalDoc(), text => text.Contains("Something went wrong"), 30).Log);
+            File.WriteAllLines(Temp + "SubmittalDoc.ini", settings.Select(line => line.Replace("Items.accdb", "none.accdb")));
+            Assert.Contains("Item Part VALVE-200 Failed..!!", Forms.Run(() => new SubmittalDoc(), text => text.Contains("VALVE-200 Failed") || text.Contains("successfully"), 30).Log);
         }
 
         [Fact]
