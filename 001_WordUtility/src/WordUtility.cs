@@ -24,8 +24,8 @@ namespace WordUtility
         bool errorflag = false;
         string ErrorLogLocation = null;
         /// <summary>
-        /// Block state for validateTable. These are fields, not locals, so a block left open by one
-        /// workbook's rows stays open into the next workbook of the same run.
+        /// Block state for validateTable. They are cleared at the start of each call, so a block
+        /// left open by one workbook's rows does not hide the next workbook's.
         /// </summary>
         bool flag;
         bool flag1;
@@ -111,10 +111,10 @@ namespace WordUtility
                 int iCount = 0;
                 foreach (KeyValuePair<string, string> item in ObjIni.dictionary)
                 {
-                    // Only the first four dictionary entries are read, in the order it enumerates
-                    // them. ErrorLogLocation, ExcelFileName and WordFileName must be among them;
-                    // Datalocation is read by section name instead.
-                    if (iCount == 4)
+                    // The first four dictionary entries are read, in the order it enumerates them,
+                    // and more until ExcelFileName and WordFileName are found. ErrorLogLocation
+                    // must be among them; Datalocation is read by section name instead.
+                    if (iCount >= 4 && arDBName != null && arWordName != null)
                     {
                         break;
                     }
@@ -165,13 +165,13 @@ namespace WordUtility
                     richTextBox1.AppendText("Reading Ini File..." + Environment.NewLine);
                     richTextBox1.Find("Reading Ini File..." + Environment.NewLine);
                     richTextBox1.SelectionColor = System.Drawing.Color.Green;
-                    // ExcelFileName and WordFileName values are paired by index, so WordFileName
-                    // needs at least as many values.
+                    // ExcelFileName and WordFileName values are paired by index. A workbook with no
+                    // WordFileName of its own gets no document, which WriteExcel logs as an error.
                     for (int i = 0; i < arDBName.Length; i++)
                     {
                         string excelFilePath = arLocation[0] + "\\" + arDBName[i];
                         string fileExt = string.Empty;
-                        string wordfilepath = arLocation[0] + "\\" + arWordName[i];
+                        string wordfilepath = arLocation[0] + "\\" + (i < arWordName.Length ? arWordName[i] : "");
                         fileExt = Path.GetExtension(excelFilePath); //get the file extension
                         // CompareTo is case-sensitive, so ".XLS" or ".Xlsx" is rejected here.
                         if (fileExt.CompareTo(".xls") == 0 || fileExt.CompareTo(".xlsx") == 0)
@@ -201,6 +201,8 @@ namespace WordUtility
                                     Excel.Range excelRange = excelWorksheet.UsedRange;
                                     string sheetname = excelWorksheet.Name;
                                     excelApp.Visible = false;
+                                    excelWorkbook.Close(false, Type.Missing, Type.Missing);
+                                    excelApp.Quit();
                                     DataTable dt = new DataTable();
                                     DataTable dtdatabase = new DataTable();
                                     DataSet dsDatabase = new DataSet();
@@ -319,6 +321,7 @@ namespace WordUtility
                 query = "select * from " + dbname + ".dbf";
                 ad = new OleDbDataAdapter(query, con);
                 ad.Fill(ds);
+                con.Close();
                 dt = ds.Tables[0];
             }
             catch (Exception ex)
@@ -346,10 +349,10 @@ namespace WordUtility
             richTextBox1.AppendText("Reading " + fileName + System.Environment.NewLine);
             richTextBox1.Find("Reading " + fileName + System.Environment.NewLine);
             richTextBox1.SelectionColor = System.Drawing.Color.Green;
-            // .xls files go through Jet 4.0 and .xlsx files through ACE 12.0. On the ACE path
+            // .xls files go through Jet 4.0 and .xlsx files through ACE 12.0. On both paths
             // HDR=NO gives generic column names, which is why callers read cells by index.
             if (fileExt.CompareTo(".xls") == 0)
-                conn = @"provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Extended Properties='Excel 8.0;HRD=Yes;IMEX=1';";
+                conn = @"provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
             else
                 conn = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + filePath + ";Extended Properties='Excel 12.0;HDR=NO';"; //for above excel 2007  
             using (OleDbConnection con = new OleDbConnection(conn))
@@ -400,7 +403,7 @@ namespace WordUtility
                     // placeholder; column C is not read. Row 0, the heading, is skipped.
                     for (int i = 1; i < dtExcel.Rows.Count; i++)
                     {
-                        string strDbName = dtExcel.Rows[i][0].ToString(); //Column - A
+                        string strDbName = dtExcel.Rows[i][0].ToString().Trim(); //Column - A
                         if (strDbName.Trim() != "")
                         {
                             // Both branches end with break, so each sheet row makes at most one
@@ -507,8 +510,7 @@ namespace WordUtility
             finally
             {
                 // Every process named Excel or WINWORD is ended here, whether this program started
-                // it or not. This also ends the Excel instance opened in ProcessExcelFile, which
-                // is not quit there.
+                // it or not.
                 foreach (Process proc in Process.GetProcessesByName("Excel"))
                     proc.Kill();
                 foreach (Process proc in Process.GetProcessesByName("WINWORD"))
@@ -773,6 +775,7 @@ namespace WordUtility
         {
             DataSet ds = new DataSet();
             DataTable dtselected = new DataTable();
+            flag = flag1 = flag2 = false;
             try
             {
                 if (ds.Tables.Contains("dttemp"))

@@ -66,9 +66,9 @@ namespace Enterprise.Tests
             Assert.Equal("<<NAME>>", sheet.Rows[1][3]);
 
             DataTable xls = form.ReadExcel(Path.Combine(Data.Root, "tests", "Enterprise.Tests", "data", "card.xls"), ".xls", "Map");
-            Assert.Equal(new[] { "Table", "Field", "Cell" }, xls.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new[] { "SITE", "NAME", "B2" }, xls.Rows[0].ItemArray);
-            Assert.Equal(3, xls.Rows.Count);
+            Assert.Equal(new[] { "F1", "F2", "F3" }, xls.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Table", "Field", "Cell" }, xls.Rows[0].ItemArray);
+            Assert.Equal(new[] { "SITE", "NAME", "B2" }, xls.Rows[1].ItemArray);
             Assert.False((bool)Data.Get(form, "errorflag"));
         }
 

@@ -30,8 +30,9 @@ namespace Enterprise.Tests
         }
 
         /// <summary>
-        /// A data folder with a header table, a line-item table, quote.xlsx mapping them and the
-        /// quote.docx template, with placeholders in its text, its header and one for the table.
+        /// A data folder with a header table, a line-item table, quote.xlsx mapping them (one table
+        /// name with a space after it) and the quote.docx template, with placeholders in its text,
+        /// its header and one for the table.
         /// </summary>
         static string QuoteData()
         {
@@ -45,7 +46,7 @@ namespace Enterprise.Tests
             {
                 book.AddWorksheet("Quote");
                 book.AddWorksheet("Map").Cell("A1").InsertData(new[] { new[] { "Table", "Field", "", "Placeholder" },
-                    new[] { "HEAD", "NAME", "", "<<NAME>>" }, new[] { "HEAD", "CITY", "", "<<CITY>>" }, new[] { "LINES", "table", "", "<<TABLE>>" } });
+                    new[] { "HEAD ", "NAME", "", "<<NAME>>" }, new[] { "HEAD", "CITY", "", "<<CITY>>" }, new[] { "LINES", "table", "", "<<TABLE>>" } });
                 book.SaveAs(Path.Combine(folder, "quote.xlsx"));
             }
             using (WordprocessingDocument document = WordprocessingDocument.Create(Path.Combine(folder, "quote.docx"), DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
