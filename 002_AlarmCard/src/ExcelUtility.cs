@@ -99,11 +99,12 @@ namespace AlarmCard
             }
             ErrorLogLocation = null;
             int intSectionCount = 0;
-            // Only the first three entries are examined. Keys take the form "[section]name", so
-            // "[S] ExcelFileName" yields section "S" and name "ExcelFileName".
+            // The first three entries are examined, and more until ExcelFileName is found. Keys
+            // take the form "[section]name", so "[S] ExcelFileName" yields section "S" and name
+            // "ExcelFileName".
             foreach (KeyValuePair<string, string> item in ObjIni.dictionary)
             {
-                if (intSectionCount == 3)
+                if (intSectionCount >= 3 && Excelname != null)
                     break;
                 string key = item.Key;
                 int index = key.IndexOf(']');
@@ -177,6 +178,8 @@ namespace AlarmCard
                         Excel.Range excelRange = excelsheet.UsedRange;
                         string headerText = excelsheet.Name;
                         excelapp.Visible = false;
+                        excelBook.Close(false, Type.Missing, Type.Missing);
+                        excelapp.Quit();
 
                         //Create empty data tables...
                         DataTable excelTable = new DataTable();
@@ -211,7 +214,7 @@ namespace AlarmCard
                             {
                                 if (excelTable.Rows[j][0].ToString() != null && excelTable.Rows[j][0].ToString() != "")
                                 {
-                                    DBTable = GetDataFromDb(excelTable.Rows[j][0].ToString(), datalocation[0]);
+                                    DBTable = GetDataFromDb(excelTable.Rows[j][0].ToString().Trim(), datalocation[0]);
                                 }
                             }
                         }
@@ -271,6 +274,7 @@ namespace AlarmCard
                 query = "select * from " + dbname + ".dbf";
                 ad = new OleDbDataAdapter(query, con);
                 ad.Fill(ds);
+                con.Close();
                 // Only the first result table is returned.
                 DBTable = ds.Tables[0];
             }
@@ -318,7 +322,7 @@ namespace AlarmCard
             // .xls is read through Jet and any other extension through ACE. With HDR=NO the
             // sheet's first row arrives as data and the columns are named F1, F2 and so on.
             if (fileExt.CompareTo(".xls") == 0)
-                conString = "provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Extended Properties='Excel 8.0;HRD=Yes;IMEX=1';";
+                conString = "provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Extended Properties='Excel 8.0;HDR=NO;IMEX=1';";
             else
                 conString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + filePath + ";Extended Properties='Excel 12.0;HDR=NO';";
             //Connection String to Excel Workbook
@@ -361,6 +365,7 @@ namespace AlarmCard
             richTextBox1.Find("Writing Data to" + NameOnly + Environment.NewLine);
             richTextBox1.SelectionColor = Color.Green;
             excelApp.Visible = false;
+            bool saved = false;
             try
             {
                 oWorkBook = excelApp.Workbooks.Add(filePath);
@@ -372,8 +377,8 @@ namespace AlarmCard
                 try
                 {
                     // Mapping columns are 0 = table name, 1 = field name, 2 = target cell address.
-                    // Rows run from 1 to Count - 2, so the first and last rows are never written.
-                    for (int j = 1; j < dtExcel.Rows.Count - 1; j++)
+                    // Row 0, the heading, is never written.
+                    for (int j = 1; j < dtExcel.Rows.Count; j++)
                     {
                         // Values are looked up in the merged table by field name alone. The table
                         // column only has to be non-empty. The first database row whose field is
@@ -416,6 +421,7 @@ namespace AlarmCard
                 // whatever its extension.
                 oSheet.SaveAs(filePath, Excel.XlFileFormat.xlOpenXMLWorkbook, misValue, misValue,
             false, false, Excel.XlSaveAsAccessMode.xlNoChange, Excel.XlSaveConflictResolution.xlLocalSessionChanges, misValue, misValue);
+                saved = true;
 
                 oWorkBook.Close(Type.Missing, Type.Missing, Type.Missing);
                 excelApp.Quit();
@@ -431,12 +437,15 @@ namespace AlarmCard
                 richTextBox1.AppendText(ex.Message + Environment.NewLine);
                 richTextBox1.Find(ex.Message);
                 richTextBox1.SelectionColor = Color.Red;
+                // A workbook that was not opened or saved fails the run; a failure after saving,
+                // such as releasing the objects, does not.
+                if (!saved)
+                    errorflag = true;
             }
             finally
             {
                 // This ends every process named Excel visible to this session, including instances
-                // not started by this tool. It runs once per workbook and also ends the instance
-                // opened in ProcessExcelFile.
+                // not started by this tool. It runs once per workbook.
                 foreach (Process ExcelProc in Process.GetProcessesByName("Excel")) ExcelProc.Kill();
             }
         }

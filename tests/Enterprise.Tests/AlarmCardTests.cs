@@ -20,7 +20,8 @@ namespace Enterprise.Tests
         }
 
         /// <summary>
-        /// A data folder with two dBASE tables and card.xlsx, whose second sheet maps them to cells.
+        /// A data folder with two dBASE tables, card.xlsx, whose second sheet maps them to cells,
+        /// and card.xls, which maps them to B2, B3 and B9.
         /// </summary>
         static string CardData()
         {
@@ -35,6 +36,7 @@ namespace Enterprise.Tests
                     new[] { "SITE", "CALC", "B4" }, new[] { "SITE", "NAME", "B9" } });
                 book.SaveAs(Path.Combine(folder, "card.xlsx"));
             }
+            File.Copy(Path.Combine(Data.Root, "tests", "Enterprise.Tests", "data", "card.xls"), Path.Combine(folder, "card.xls"));
             return folder;
         }
 
@@ -42,7 +44,8 @@ namespace Enterprise.Tests
         public void FillsTheWorkbookFromDbaseTables()
         {
             string folder = CardData();
-            File.WriteAllLines(Temp + "Load Excel.ini", new[] { "[Load Excel]", "ErrorLogLocation=" + folder, "Datalocation=" + folder, "ExcelFileName=card.xlsx" });
+            File.WriteAllLines(Temp + "Load Excel.ini", new[] { "[Load Excel]", "ErrorLogLocation=" + folder, "Datalocation=" + folder, "Project=PRJ-77",
+                "ExcelFileName=card.xlsx", "ExcelFileName=card.xls" });
 
             var run = Forms.Run(() => new ExcelUtility(), text => false);
 
@@ -54,7 +57,15 @@ namespace Enterprise.Tests
                 Assert.Equal("Main Plant", card.Cell("B2").Value);
                 Assert.Equal(7.0, card.Cell("B3").Value);
                 Assert.Equal("2*3", card.Cell("B4").FormulaA1);
-                Assert.Equal("", card.Cell("B9").Value);
+                Assert.Equal("Main Plant", card.Cell("B9").Value);
+            }
+            // Saved in Open XML format under its own name.
+            using (XLWorkbook book = new XLWorkbook(File.OpenRead(Path.Combine(folder, "card.xls"))))
+            {
+                IXLWorksheet card = book.Worksheet(1);
+                Assert.Equal("Main Plant", card.Cell("B2").Value);
+                Assert.Equal(7.0, card.Cell("B3").Value);
+                Assert.Equal("Main Plant", card.Cell("B9").Value);
             }
         }
 
