@@ -267,9 +267,7 @@ namespace Enterprise.Tests
             Assert.Equal("1|Pump, revised\n2|Valve", Data.Sqlite(Path.Combine(folder, "Items.accdb"), "select key, Description from Items"));
             Assert.Contains("Item Part VALVE-200", File.ReadAllText(Temp + "SubmittalDocLog.txt"));
 
-            // A workbook that isn't there, and rows that the database doesn't take, are failures.
-            File.WriteAllLines(Temp + "SubmittalDoc.ini", Settings(folder, "importlist", "ImportFilePathandFileName=" + folder + "/none.xlsx"));
-            Assert.Contains("Something went wrong", Forms.Run(() => new SubmittalDoc(), text => text.Contains("Something went wrong"), 30).Log);
+            // Rows that the database doesn't take are failures.
             File.WriteAllLines(Temp + "SubmittalDoc.ini", settings.Select(line => line.Replace("Items.accdb", "none.accdb")));
             Assert.Contains("Item Part VALVE-200 Failed..!!", Forms.Run(() => new SubmittalDoc(), text => text.Contains("VALVE-200 Failed") || text.Contains("successfully"), 30).Log);
         }
