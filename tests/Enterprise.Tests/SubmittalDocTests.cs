@@ -55,15 +55,21 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// Starts SubmittalDoc.exe as the host does, with the settings file in the temp folder, and
-        /// waits until it closes itself; returns how long it ran.
+        /// waits until it closes itself; returns how long it ran. A failed run leaves its window
+        /// open: given the failure, it is closed once its run log holds that text.
         /// </summary>
-        static TimeSpan Run(string[] settings)
+        static TimeSpan Run(string[] settings, string failure = null)
         {
             File.WriteAllLines(Temp + "SubmittalDoc.ini", settings);
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SubmittalDoc.exe");
             Stopwatch watch = Stopwatch.StartNew();
             using (Process process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false }))
             {
+                while (failure != null && !process.HasExited && watch.Elapsed.TotalSeconds < 120
+                    && !(File.Exists(Temp + "SubmittalDocLog.txt") && File.ReadAllText(Temp + "SubmittalDocLog.txt").Contains(failure)))
+                    Thread.Sleep(200);
+                if (failure != null && !process.HasExited)
+                    process.Kill();
                 Assert.True(process.WaitForExit(120000), "SubmittalDoc did not close itself");
                 return watch.Elapsed;
             }
@@ -268,8 +274,9 @@ namespace Enterprise.Tests
             Assert.Contains("Item Part VALVE-200", File.ReadAllText(Temp + "SubmittalDocLog.txt"));
 
             // Rows that the database doesn't take are failures.
-            File.WriteAllLines(Temp + "SubmittalDoc.ini", settings.Select(line => line.Replace("Items.accdb", "none.accdb")));
-            Assert.Contains("Item Part VALVE-200 Failed..!!", Forms.Run(() => new SubmittalDoc(), text => text.Contains("VALVE-200 Failed") || text.Contains("successfully"), 30).Log);
+            File.Delete(Temp + "SubmittalDocLog.txt");
+            Run(settings.Select(line => line.Replace("Items.accdb", "none.accdb")).ToArray(), "Item Part VALVE-200 Failed..!!");
+            Assert.Contains("Failure", File.ReadAllText(Temp + "SubmittalDocLog.txt"));
         }
 
         [Fact]
