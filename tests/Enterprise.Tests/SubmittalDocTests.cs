@@ -144,7 +144,7 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// Items for both documents, and a list of five lines ordered by LCT: the pump, the valve
-        /// (its line links a copy on the web server that Web starts), two parts with no Items
+        /// (its line links a copy on the web server that RunList starts), two parts with no Items
         /// record (a short one, and the tail of the pump's number) and a line shown in the table
         /// of contents only.
         /// </summary>
@@ -166,9 +166,16 @@ namespace Enterprise.Tests
             return folder;
         }
 
-        static Process Web(string folder)
+        /// <summary>
+        /// Runs create or view on the list while a web server serves the valve's linked copy.
+        /// </summary>
+        static void RunList(string folder, string action)
         {
-            return Server("-m http.server 8000 --bind 127.0.0.1 -d " + Path.Combine(folder, "web"), 8000, Path.Combine(folder, "web.log"));
+            using (Process web = Server("-m http.server 8000 --bind 127.0.0.1 -d " + Path.Combine(folder, "web"), 8000, Path.Combine(folder, "web.log")))
+            {
+                Run(ListSettings(folder, action));
+                web.Kill();
+            }
         }
 
         static string[] ListSettings(string folder, string action, string list = "list")
@@ -192,11 +199,7 @@ namespace Enterprise.Tests
         {
             string folder = ListFolder();
 
-            using (Process web = Web(folder))
-            {
-                Run(ListSettings(folder, "create submittal doc"));
-                web.Kill();
-            }
+            RunList(folder, "create submittal doc");
 
             Assert.Equal(new[] { "December 14, 2026", "Project No. PRJ-77", "Acme Mechanical", "Equipment Submittal for the Project", "City Hospital", "East Wing",
                 "Table of Contents", "Part Number Description Page", "Pump 100 Centrifugal pump 2", "Valve 200 Gate valve 5", "Note 400 Listed only" }.Concat(ItemPages),
@@ -236,11 +239,7 @@ namespace Enterprise.Tests
         {
             string folder = ListFolder();
 
-            using (Process web = Web(folder))
-            {
-                Run(ListSettings(folder, "view"));
-                web.Kill();
-            }
+            RunList(folder, "view");
 
             Assert.Equal(ItemPages, Lines(Data.PdfText(Path.Combine(folder, "out.pdf"))));
         }
