@@ -14,7 +14,6 @@ namespace WordUtility
         public static string Errorfilename = "";
         public void logerrors(string error, string methodname, string Errorline,string Errortype, string ErrorLogLocation)
         {
-            string pagename = methodname;
             // Only the first call names the file, e.g. Log_2024-03-05-02-07-09.txt; the "hh"
             // pattern gives a 12-hour clock.
             if (Errorfilename == "")
@@ -30,7 +29,7 @@ namespace WordUtility
                 using (StreamWriter outputFile = new StreamWriter(FilePath, true))
                 {
                     outputFile.WriteLine("-------------------START-------------" + DateTime.Now);
-                    outputFile.WriteLine("Page :" + pagename);
+                    outputFile.WriteLine("Page :" + methodname);
                     outputFile.WriteLine("Error Message : " + error);
                     outputFile.WriteLine("Error Line No : " + Errorline);
                     outputFile.WriteLine("Error Type : " + Errortype);
@@ -43,7 +42,7 @@ namespace WordUtility
                 StreamWriter SW;
                 SW = File.CreateText(FilePath);
                 SW.WriteLine("-------------------START-------------" + DateTime.Now);
-                SW.WriteLine("Page :" + pagename);
+                SW.WriteLine("Page :" + methodname);
                 SW.WriteLine("Error Message : " + error);
                 SW.WriteLine("Error Line No : " + Errorline);
                 SW.WriteLine("Error Type : " + Errortype);

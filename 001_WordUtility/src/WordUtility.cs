@@ -93,7 +93,7 @@ namespace WordUtility
             // the temp folder because no log location is known yet.
             if (!File.Exists(ExcelFileLocation))
             {
-                objex.logerrors("'load Word' Ini File Not Found in Temp Folder", "ProcessExcelFile", "0", "IniFileNotFound", Path.GetTempPath().ToString());
+                objex.logerrors("'load Word' Ini File Not Found in Temp Folder", "ProcessExcelFile", "0", "IniFileNotFound", Path.GetTempPath());
                 errorflag = true;
                 richTextBox1.AppendText(Environment.NewLine + "Ini File Not Found in Temp Folder" + Environment.NewLine);
                 richTextBox1.Find("Ini File Not Found in Temp Folder");
@@ -270,7 +270,7 @@ namespace WordUtility
                             {
                                 // The log entry records the last eight characters of the stack
                                 // trace.
-                                objex.logerrors(ex.Message, "ProcessExcelFile", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                                objex.logerrors(ex.Message, "ProcessExcelFile", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                                 errorflag = true;
                                 richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                                 richTextBox1.Find(ex.Message);
@@ -326,7 +326,7 @@ namespace WordUtility
             }
             catch (Exception ex)
             {
-                objex.logerrors(ex.Message, "GetDataFromDb", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                objex.logerrors(ex.Message, "GetDataFromDb", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                 richTextBox1.AppendText(System.Environment.NewLine);
                 richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                 richTextBox1.Find(ex.Message);
@@ -338,7 +338,7 @@ namespace WordUtility
             // goes on with it.
             return dt;
         }
-        public DataTable ReadExcel(string filePath, string fileExt, string filename)
+        public DataTable ReadExcel(string filePath, string fileExt, string sheetName)
         {
 
             string conn = string.Empty;
@@ -360,7 +360,7 @@ namespace WordUtility
                 try
                 {
 
-                    OleDbCommand oleAdsheets1 = new OleDbCommand("select * from [" + filename + "$]", con);
+                    OleDbCommand oleAdsheets1 = new OleDbCommand("select * from [" + sheetName + "$]", con);
 
                     OleDbDataAdapter oleAda = new OleDbDataAdapter(oleAdsheets1);
                     oleAda.Fill(dsexcel);
@@ -368,7 +368,7 @@ namespace WordUtility
                 }
                 catch (Exception ex)
                 {
-                    objex.logerrors(ex.Message, "ReadExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                    objex.logerrors(ex.Message, "ReadExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                     errorflag = true;
                     richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                     richTextBox1.Find(ex.Message);
@@ -432,7 +432,7 @@ namespace WordUtility
                                     }
                                     catch (Exception ex)
                                     {
-                                        objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                                        objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                                         richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                                         richTextBox1.Find(ex.Message);
                                         richTextBox1.SelectionColor = System.Drawing.Color.Red;
@@ -456,7 +456,7 @@ namespace WordUtility
 
                                     catch (Exception ex)
                                     {
-                                        objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                                        objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                                         richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                                         richTextBox1.Find(ex.Message);
                                         richTextBox1.SelectionColor = System.Drawing.Color.Red;
@@ -474,7 +474,7 @@ namespace WordUtility
                 {
 
 
-                    objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                    objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                     richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                     richTextBox1.Find(ex.Message);
                     richTextBox1.SelectionColor = System.Drawing.Color.Red;
@@ -501,7 +501,7 @@ namespace WordUtility
             }
             catch (Exception ex)
             {
-                objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                 richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                 richTextBox1.Find(ex.Message);
                 richTextBox1.SelectionColor = System.Drawing.Color.Red;
@@ -537,7 +537,7 @@ namespace WordUtility
                     // Whatever story was passed in, the table search covers only the document's
                     // main text. FindReplaceAnywhere calls this once per story; after the first
                     // table replaces the placeholder, later calls find nothing.
-                    Word.Range r = wordApp.ActiveDocument.Range(); ;
+                    Word.Range r = wordApp.ActiveDocument.Range();
                     if (r != null)
                     {
                         // An empty line-item table leaves the placeholder text in the document. A
@@ -569,19 +569,19 @@ namespace WordUtility
                                 {
                                     // Word table rows and columns are numbered from 1, DataTable
                                     // rows and columns from 0.
-                                    int strstatus = r1 + 1;
+                                    int wordRow = r1 + 1;
                                     for (int si = 0; si < dataTable.Columns.Count; si++)
                                     {
-                                        int strcols = si + 1;
+                                        int wordColumn = si + 1;
                                         
-                                        string strGenStCode = dataTable.Rows[r1][si].ToString();
-                                        aTable.Cell(strstatus, strcols).Range.Text = strGenStCode;
-                                        if (strcols == 1)
+                                        string cellText = dataTable.Rows[r1][si].ToString();
+                                        aTable.Cell(wordRow, wordColumn).Range.Text = cellText;
+                                        if (wordColumn == 1)
                                         {
-                                            aTable.Cell(strstatus, strcols).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphCenter;
+                                            aTable.Cell(wordRow, wordColumn).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphCenter;
 
                                         }
-                                        else if (strcols == 2)
+                                        else if (wordColumn == 2)
                                         {
 
                                             string fieldname = dataTable.Rows[r1][si].ToString();
@@ -615,20 +615,20 @@ namespace WordUtility
                                             }
                                             if (status == "Y")
                                             {
-                                                aTable.Cell(strstatus, strcols).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphRight;
+                                                aTable.Cell(wordRow, wordColumn).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphRight;
                                             }
                                             else
                                             {
-                                                aTable.Cell(strstatus, strcols).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphJustify;
+                                                aTable.Cell(wordRow, wordColumn).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphJustify;
                                             }
                                         }
-                                        else if (strcols == 3)
+                                        else if (wordColumn == 3)
                                         {
-                                            aTable.Cell(strstatus, strcols).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphRight;
+                                            aTable.Cell(wordRow, wordColumn).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphRight;
                                         }
-                                        else if (strcols == 4)
+                                        else if (wordColumn == 4)
                                         {
-                                            aTable.Cell(strstatus, strcols).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphRight;
+                                            aTable.Cell(wordRow, wordColumn).Range.ParagraphFormat.Alignment = Word.WdParagraphAlignment.wdAlignParagraphRight;
 
                                         }
 
@@ -650,23 +650,10 @@ namespace WordUtility
                     rngStory.Find.Replacement.Text = strReplace;
                     rngStory.Find.Wrap = Word.WdFindWrap.wdFindContinue;
                     object missing = System.Reflection.Missing.Value;
-                    object missing0 = System.Reflection.Missing.Value;
-                    object missing1 = System.Reflection.Missing.Value;
-                    object missing2 = System.Reflection.Missing.Value;
-                    object missing3 = System.Reflection.Missing.Value;
-                    object missing4 = System.Reflection.Missing.Value;
-                    object missing5 = System.Reflection.Missing.Value;
-                    object missing6 = System.Reflection.Missing.Value;
-                    object missing7 = System.Reflection.Missing.Value;
-                    object missing8 = System.Reflection.Missing.Value;
-                    object missing9 = System.Reflection.Missing.Value;
-                    object missing10 = System.Reflection.Missing.Value;
                     // In Find.Execute the eleventh argument is Replace, so wdReplaceAll replaces
                     // every match. FindText is passed as missing because Find.Text was set above.
                     object replace = Word.WdReplace.wdReplaceAll;
-                    object missing11 = System.Reflection.Missing.Value;
-                    object missing12 = System.Reflection.Missing.Value;
-                    rngStory.Find.Execute(missing, missing0, missing1, missing2, missing3, missing4, missing5, missing6, missing7, missing8, replace, missing9, missing10, missing11, missing12);
+                    rngStory.Find.Execute(missing, missing, missing, missing, missing, missing, missing, missing, missing, missing, replace, missing, missing, missing, missing);
                 }
             }
             catch (Exception ex)
@@ -957,7 +944,7 @@ namespace WordUtility
             }
             catch (Exception ex)
             {
-                objex.logerrors(ex.Message, "validateTable", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                objex.logerrors(ex.Message, "validateTable", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                 richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                 richTextBox1.Find(ex.Message);
                 richTextBox1.SelectionColor = System.Drawing.Color.Red;
@@ -979,7 +966,7 @@ namespace WordUtility
             }
             catch (Exception ex)
             {
-                objex.logerrors(ex.Message, "validateTable", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name.ToString(), ErrorLogLocation.ToString());
+                objex.logerrors(ex.Message, "validateTable", ex.StackTrace.Substring(ex.StackTrace.Length - 8, 8), ex.GetType().Name, ErrorLogLocation.ToString());
                 richTextBox1.AppendText(ex.Message + System.Environment.NewLine);
                 richTextBox1.Find(ex.Message);
                 richTextBox1.SelectionColor = System.Drawing.Color.Red;
