@@ -40,8 +40,7 @@ namespace AlarmCard
             // Reading Handle forces the window to be created so its system menu exists. The close
             // button stays greyed until processing fails or finishes, and each error path turns it
             // back on.
-            IntPtr windowHandle = this.Handle;
-            EnableMenuItem(GetSystemMenu(windowHandle, false), SC_CLOSE, MF_DISABLED);
+            EnableMenuItem(GetSystemMenu(this.Handle, false), SC_CLOSE, MF_DISABLED);
         }
         
         void ExcelUtility_Load(object sender, EventArgs e)
@@ -82,19 +81,18 @@ namespace AlarmCard
         public void ProcessExcelFile()
         {
             string Ini = Path.GetTempPath() + "Load Excel.ini";
-            string currsection = string.Empty, sectionname = string.Empty;
+            string currsection = string.Empty, keyname = string.Empty;
             string[] datalocation = null;
             string[] Excelname = null;
             if (!File.Exists(Ini))
             {
-                objex.logerrors("Ini File Not Found in Temp Folder", "ProcessExcelFile", "0", "IniFileNotFound", (Path.GetTempPath()).ToString());
+                objex.logerrors("Ini File Not Found in Temp Folder", "ProcessExcelFile", "0", "IniFileNotFound", Path.GetTempPath());
                 errorflag = true;
                 richTextBox1.AppendText(Environment.NewLine);
                 richTextBox1.AppendText("Ini File Not Found in Temp Folder" + Environment.NewLine);
                 richTextBox1.Find("Ini File Not Found in Temp Folder");
                 richTextBox1.SelectionColor = Color.Red;
-                IntPtr windowHandle = this.Handle;
-                EnableMenuItem(GetSystemMenu(windowHandle, false), SC_CLOSE, MF_ENABLED);
+                EnableMenuItem(GetSystemMenu(this.Handle, false), SC_CLOSE, MF_ENABLED);
                 return;
             }
             ErrorLogLocation = null;
@@ -110,7 +108,7 @@ namespace AlarmCard
                 int index = key.IndexOf(']');
                 currsection = item.Key.Substring(1, index - 1).Trim();
                 ++index;
-                sectionname = key.Substring(index, item.Key.Length - index).Trim();
+                keyname = key.Substring(index, item.Key.Length - index).Trim();
 
                 // Datalocation is read from the section of the first entry and never re-read. Only
                 // its first value is used, both as the workbook folder and as the dBASE folder.
@@ -118,11 +116,11 @@ namespace AlarmCard
                     datalocation = ObjIni.GetAllValues(currsection, "Datalocation");
 
                 // ToUpper makes the key names case-insensitive.
-                if (sectionname.ToUpper() == "ERRORLOGLOCATION")
-                    ErrorLogLocation = ObjIni.GetValue(currsection, sectionname, "");
+                if (keyname.ToUpper() == "ERRORLOGLOCATION")
+                    ErrorLogLocation = ObjIni.GetValue(currsection, keyname, "");
 
-                if (sectionname.ToUpper() == "EXCELFILENAME")
-                    Excelname = ObjIni.GetAllValues(currsection, sectionname);
+                if (keyname.ToUpper() == "EXCELFILENAME")
+                    Excelname = ObjIni.GetAllValues(currsection, keyname);
                 intSectionCount++;
             }
 
@@ -135,8 +133,7 @@ namespace AlarmCard
                 richTextBox1.AppendText("Drive " + ErrorLogLocation + " not found or inaccessible for ErrorLogLocation" + Environment.NewLine);
                 richTextBox1.Find("Drive " + ErrorLogLocation + " not found or inaccessible for ErrorLogLocation");
                 richTextBox1.SelectionColor = Color.Red;
-                IntPtr windowHandle = this.Handle;
-                EnableMenuItem(GetSystemMenu(windowHandle, false), SC_CLOSE, MF_ENABLED);
+                EnableMenuItem(GetSystemMenu(this.Handle, false), SC_CLOSE, MF_ENABLED);
                 return;
             }
 
@@ -158,14 +155,13 @@ namespace AlarmCard
                     {
                         if (!File.Exists(filePath))
                         {
-                            objex.logerrors(Excelname[i] + "Excel File Not Found in Given Path " + datalocation[0], "ProcessExcelFile", "", "", (ErrorLogLocation).ToString());
+                            objex.logerrors(Excelname[i] + "Excel File Not Found in Given Path " + datalocation[0], "ProcessExcelFile", "", "", ErrorLogLocation.ToString());
                             errorflag = true;
                             richTextBox1.AppendText(Environment.NewLine);
                             richTextBox1.AppendText(Excelname[i] + "Excel File Not Found in Given Path " + datalocation[0] + Environment.NewLine);
                             richTextBox1.Find(Excelname[i] + "Excel File Not Found in Given Path " + datalocation[0]);
                             richTextBox1.SelectionColor = Color.Red;
-                            IntPtr windowHandle = this.Handle;
-                            EnableMenuItem(GetSystemMenu(windowHandle, false), SC_CLOSE, MF_ENABLED);
+                            EnableMenuItem(GetSystemMenu(this.Handle, false), SC_CLOSE, MF_ENABLED);
                             continue;
                         }
 
@@ -176,7 +172,7 @@ namespace AlarmCard
                         // ReadExcel queries.
                         Excel._Worksheet excelsheet = excelBook.Sheets[2];
                         Excel.Range excelRange = excelsheet.UsedRange;
-                        string headerText = excelsheet.Name;
+                        string sheetname = excelsheet.Name;
                         excelapp.Visible = false;
                         excelBook.Close(false, Type.Missing, Type.Missing);
                         excelapp.Quit();
@@ -188,7 +184,7 @@ namespace AlarmCard
                         richTextBox1.AppendText("Processing " + Excelname[i] + Environment.NewLine);
                         richTextBox1.Find("Processing " + Excelname[i] + Environment.NewLine);
                         richTextBox1.SelectionColor = Color.Green;
-                        excelTable = ReadExcel(filePath, fileExt, headerText); //read excelfile
+                        excelTable = ReadExcel(filePath, fileExt, sheetname); //read excelfile
 
                         richTextBox1.AppendText("Fetching Data from Database..." + Environment.NewLine);
                         richTextBox1.Find("Fetching Data from Database..." + Environment.NewLine);
@@ -220,19 +216,19 @@ namespace AlarmCard
                         }
                         WriteExcel(DBTable, excelTable, filePath);
                     }
-                    catch (Exception Ex)
+                    catch (Exception ex)
                     {
-                        objex.logerrors(Ex.Message, "ProcessExcelFile", Ex.StackTrace.Substring(Ex.StackTrace.Length - 7, 7), Ex.GetType().Name.ToString(), (ErrorLogLocation).ToString());
+                        objex.logerrors(ex.Message, "ProcessExcelFile", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name, ErrorLogLocation.ToString());
                         errorflag = true;
-                        richTextBox1.AppendText(Ex.Message + Environment.NewLine);
-                        richTextBox1.Find(Ex.Message);
+                        richTextBox1.AppendText(ex.Message + Environment.NewLine);
+                        richTextBox1.Find(ex.Message);
                         richTextBox1.SelectionColor = Color.Red;
                         continue;
                     }
                 }
                 else
                 {
-                    objex.logerrors("Please choose .xls or .xlsx file only.", "ProcessExcelFile", "", "", (ErrorLogLocation).ToString());
+                    objex.logerrors("Please choose .xls or .xlsx file only.", "ProcessExcelFile", "", "", ErrorLogLocation.ToString());
                     errorflag = true;
                     richTextBox1.AppendText("Please choose .xls or .xlsx file only." + Environment.NewLine);
                     richTextBox1.Find("Please choose .xls or .xlsx file only.");
@@ -245,8 +241,7 @@ namespace AlarmCard
             richTextBox1.SelectionColor = Color.Green;
             if (errorflag)
             {
-                IntPtr windowHandle = this.Handle;
-                EnableMenuItem(GetSystemMenu(windowHandle, false), SC_CLOSE, MF_ENABLED);
+                EnableMenuItem(GetSystemMenu(this.Handle, false), SC_CLOSE, MF_ENABLED);
             }
             ProcessLogout();
         }
@@ -280,7 +275,7 @@ namespace AlarmCard
             }
             catch (Exception ex)
             {
-                objex.logerrors(ex.Message, "GetDataFromDb", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name.ToString(), (ErrorLogLocation).ToString());
+                objex.logerrors(ex.Message, "GetDataFromDb", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name, ErrorLogLocation.ToString());
                 errorflag = true;
                 richTextBox1.AppendText(Environment.NewLine);
                 richTextBox1.AppendText(ex.Message + Environment.NewLine);
@@ -310,7 +305,7 @@ namespace AlarmCard
          * Method Name :ReadExcel
          * General Description : Reads the data from excel file and return.
          */
-        public DataTable ReadExcel(string filePath, string fileExt, string filename)
+        public DataTable ReadExcel(string filePath, string fileExt, string sheetname)
         {
             string conString = string.Empty;
             DataTable excelTable = new DataTable();
@@ -332,14 +327,14 @@ namespace AlarmCard
                 try
                 {
                     // "[name$]" addresses the whole worksheet with that name.
-                    OleDbCommand cmd = new OleDbCommand("select * from [" + filename + "$]", con);
+                    OleDbCommand cmd = new OleDbCommand("select * from [" + sheetname + "$]", con);
                     OleDbDataAdapter oda = new OleDbDataAdapter(cmd);
                     oda.Fill(ds);
                     excelTable = ds.Tables[0];
                 }
                 catch (Exception ex)
                 {
-                    objex.logerrors(ex.Message, "ReadExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name.ToString(), (ErrorLogLocation).ToString());
+                    objex.logerrors(ex.Message, "ReadExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name, ErrorLogLocation.ToString());
                     errorflag = true;
                     richTextBox1.AppendText(ex.Message + Environment.NewLine);
                     richTextBox1.Find(ex.Message);
@@ -356,7 +351,7 @@ namespace AlarmCard
         public void WriteExcel(DataTable dtDatabase, DataTable dtExcel, string filePath)
         {
             Excel.Application excelApp = new Excel.Application();
-            Excel.Workbooks oWorkBooks; Excel.Sheets oSheets; Excel.Workbook oWorkBook;
+            Excel.Workbook oWorkBook;
             Excel.Worksheet oSheet; object misValue = System.Reflection.Missing.Value;
 
             string NameOnly = Path.GetFileName(filePath);
@@ -397,7 +392,7 @@ namespace AlarmCard
                                     {
                                         // The value is assigned as a formula, so text beginning
                                         // with "=" is evaluated by Excel.
-                                        oSheet.Range[exlstr.ToString().Trim(), misValue]
+                                        oSheet.Range[exlstr.Trim(), misValue]
                                         .Formula = dtDatabase.Rows[i][fldstr];
                                         break;
                                     }
@@ -408,7 +403,7 @@ namespace AlarmCard
                 }
                 catch (Exception ex)
                 {
-                    objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name.ToString(), (ErrorLogLocation).ToString());
+                    objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name, ErrorLogLocation.ToString());
                     richTextBox1.AppendText(ex.Message + Environment.NewLine);
                     richTextBox1.Find(ex.Message);
                     richTextBox1.SelectionColor = Color.Red;
@@ -433,7 +428,7 @@ namespace AlarmCard
             }
             catch (Exception ex)
             {
-                objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name.ToString(), (ErrorLogLocation).ToString());
+                objex.logerrors(ex.Message, "WriteExcel", ex.StackTrace.Substring(ex.StackTrace.Length - 7, 7), ex.GetType().Name, ErrorLogLocation.ToString());
                 richTextBox1.AppendText(ex.Message + Environment.NewLine);
                 richTextBox1.Find(ex.Message);
                 richTextBox1.SelectionColor = Color.Red;
