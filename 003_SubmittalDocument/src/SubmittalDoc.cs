@@ -87,14 +87,14 @@ namespace Submittal_Document
                 ole_con.Open();
                 DataSet dtSet = new DataSet();
                 adapter.Fill(dtSet, "items");
-                DataTable dr = dtSet.Tables[0];
+                DataTable items = dtSet.Tables[0];
                 ole_con.Close();
                 int key = 0;
-                if (dr.Rows.Count > 0)
+                if (items.Rows.Count > 0)
                 {
                     // Only the first matching row is used; any duplicate part numbers after it are
                     // ignored.
-                    foreach (DataRow drow in dr.Rows)
+                    foreach (DataRow drow in items.Rows)
                     {
                         key = drow.Field<int>("key");
                         break;
@@ -317,10 +317,10 @@ namespace Submittal_Document
                     string OMManualPath = ini.GetValue("OMManualPath", "SubmittalDoc");
                     string Document2Desription = ini.GetValue("Document2Desription", "SubmittalDoc");
                     string showResult = ini.GetValue("Optionshowresult", "SubmittalDoc");
-                    string OnLyOmManual = ini.GetValue("PrintOMManuals", "SubmittalDoc");
+                    string printOMManuals = ini.GetValue("PrintOMManuals", "SubmittalDoc");
                     // When O&M manuals are requested, the manual file and its path take the place
                     // of the datasheet for both the database write and the preview.
-                    if (OnLyOmManual == "Yes")
+                    if (printOMManuals == "Yes")
                     {
                         docfilename = OMManuals;
                         newlowlevelpath = OMManualPath;
@@ -334,11 +334,11 @@ namespace Submittal_Document
                     PdfImportedPage page = null;
                     int srcpagecnt = 1;
                     List<string> fileList = new List<string>();
-                    var dataNow = DateTime.Now;
+                    var now = DateTime.Now;
                     // The timestamp in the file name keeps repeated runs from overwriting each
                     // other's output. Two runs within the same second would still write to the
                     // same name.
-                    string datenow = Convert.ToString(dataNow.ToString("yyyyMMMMdddhhmmss"));
+                    string datenow = Convert.ToString(now.ToString("yyyyMMMMdddhhmmss"));
                     string outputpath = Path.GetTempPath() + "Submittal_" + datenow + ".pdf";
 
                     try
@@ -387,7 +387,6 @@ namespace Submittal_Document
                     if (showResult.ToLower() == "yes")
                     {
                         DisplayLogsInWindow("Start generating PDF file..!");
-                        string paRTnUM = partnumber;
                         string strErrText = "";
                         try
                         {
@@ -434,7 +433,7 @@ namespace Submittal_Document
                             writer = new PdfCopy(doc, new FileStream(outputpath, FileMode.Create));
                             // This path is only recorded in fileList; nothing is written there in
                             // this branch.
-                            string strCoverPage = System.IO.Path.GetTempPath() + paRTnUM;
+                            string strCoverPage = System.IO.Path.GetTempPath() + partnumber;
                             fileList.Add(strCoverPage);
                             srcpagecnt++;
                             doc.Open();
@@ -457,15 +456,15 @@ namespace Submittal_Document
                                     // Each copied page gets the display part name centred near the
                                     // top over the content, and "Page n" at (x, y) under the
                                     // content.
-                                    Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                    Font font = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                     stamp = writer.CreatePageStamp(page);
                                     ColumnText.ShowTextAligned(stamp.GetOverContent(),
                                             Element.ALIGN_CENTER,
-                                            new Phrase(strDispPart, fix),
+                                            new Phrase(strDispPart, font),
                                     300f, 770f, 0f);
                                     ColumnText.ShowTextAligned(stamp.GetUnderContent(),
                                             Element.ALIGN_CENTER,
-                                            new Phrase("Page " + rowcnt, fix),
+                                            new Phrase("Page " + rowcnt, font),
                                     x, y, 0f);
                                     stamp.AlterContents();
 
@@ -480,15 +479,15 @@ namespace Submittal_Document
                                 for (int i = startpageno; i < lastpagenum; i++)
                                 {
                                     page = writer.GetImportedPage(srcReader, i);
-                                    Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                    Font font = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                     stamp = writer.CreatePageStamp(page);
                                     ColumnText.ShowTextAligned(stamp.GetOverContent(),
                                             Element.ALIGN_CENTER,
-                                            new Phrase(strDispPart, fix),
+                                            new Phrase(strDispPart, font),
                                     300f, 770f, 0f);
                                     ColumnText.ShowTextAligned(stamp.GetUnderContent(),
                                             Element.ALIGN_CENTER,
-                                            new Phrase("Page " + rowcnt, fix),
+                                            new Phrase("Page " + rowcnt, font),
                                     x, y, 0f);
                                     stamp.AlterContents();
                                     writer.AddPage(page);
@@ -510,13 +509,13 @@ namespace Submittal_Document
                             FileStream fs = null;
                             StreamWriter w = null;
                             string companycode = ini.GetValue("companycode", "SubmittalDoc");
-                            string txtpath = System.IO.Path.GetTempPath() + companycode + "_" + paRTnUM + ".txt";
+                            string txtpath = System.IO.Path.GetTempPath() + companycode + "_" + partnumber + ".txt";
                             string strfilename = ini.GetValue("company", "SubmittalDoc");
 
                             // A key=value summary of the item, uploaded alongside the PDF when FTP
                             // is on. It is written as one WriteLine, so the file ends with a
                             // newline.
-                            string contents = "CustomerCode=" + companycode + Environment.NewLine + "CustomerName=" + strfilename + Environment.NewLine + "PartNumber=" + paRTnUM + Environment.NewLine + "DisplayPtNum=" + DisplayPtNum + Environment.NewLine + "Manufacturer=" + manufacturer + Environment.NewLine + "Description=" + description + Environment.NewLine + "DocumentFileName=" + docfilename + Environment.NewLine + "StartPageNo=" + docstartpageno + Environment.NewLine + "PageCount=" + docpagecount;
+                            string contents = "CustomerCode=" + companycode + Environment.NewLine + "CustomerName=" + strfilename + Environment.NewLine + "PartNumber=" + partnumber + Environment.NewLine + "DisplayPtNum=" + DisplayPtNum + Environment.NewLine + "Manufacturer=" + manufacturer + Environment.NewLine + "Description=" + description + Environment.NewLine + "DocumentFileName=" + docfilename + Environment.NewLine + "StartPageNo=" + docstartpageno + Environment.NewLine + "PageCount=" + docpagecount;
                             FileInfo aFile = new FileInfo(txtpath);
                             // Deleting first means Create always starts an empty file.
                             if (aFile.Exists)//check the file exists or not
@@ -598,7 +597,7 @@ namespace Submittal_Document
                     // order into one PDF. "view" skips the logo and leaves out the cover and table
                     // of contents when merging.
                     string Show_Top_Part_Number, Show_Page_Number, show_Partnumber = "", show_Manufacturer = "";
-                    string highlevelpath, ClientNane, Address1, Address2, Address3, Title, Title2, Datee, ProjectNum, Compnay, CompAddress1, CompAddress2, CompAddress3, CompPhone, Compt = "";
+                    string highlevelpath, ClientNane, Address1, Address2, Address3, Title, Title2, Date, ProjectNum, Company, CompAddress1, CompAddress2, CompAddress3, CompPhone, SalesmanEmail = "";
                     string path1 = "", bom = "", complogo = "", filenameout = "", ommanual = "", includeallitems = "", submitter = "";
                     DataTable odt;
                     bool coverpage = true;
@@ -606,7 +605,7 @@ namespace Submittal_Document
                     bool tableofcontent = true;
 
                     string cutsettype = "";
-                    int salesmanEmail = 0;
+                    int emailIndex = 0;
                     string coverpath;
 
                     try
@@ -623,9 +622,9 @@ namespace Submittal_Document
                         Address3 = ini.GetValue("Address3", "SubmittalDoc");
                         Title = ini.GetValue("Title", "SubmittalDoc");
                         Title2 = ini.GetValue("Title2", "SubmittalDoc");
-                        Datee = ini.GetValue("Date", "SubmittalDoc");
+                        Date = ini.GetValue("Date", "SubmittalDoc");
                         ProjectNum = ini.GetValue("ProjectNum", "SubmittalDoc");
-                        Compnay = ini.GetValue("Company", "SubmittalDoc");
+                        Company = ini.GetValue("Company", "SubmittalDoc");
                         CompAddress1 = ini.GetValue("CompAddress1", "SubmittalDoc");
                         CompAddress2 = ini.GetValue("CompAddress2", "SubmittalDoc");
                         CompAddress3 = ini.GetValue("CompAddress3", "SubmittalDoc");
@@ -636,7 +635,7 @@ namespace Submittal_Document
                         ommanual = ini.GetValue("PrintOMManuals", "SubmittalDoc");
                         includeallitems = ini.GetValue("IncludeAllItems", "SubmittalDoc");
                         submitter = ini.GetValue("Head_Writer", "SubmittalDoc");
-                        Compt = ini.GetValue("Head3_SalesmanEm", "SubmittalDoc");
+                        SalesmanEmail = ini.GetValue("Head3_SalesmanEm", "SubmittalDoc");
                         cutsettype = ini.GetValue("CutsheetNoType", "SubmittalDoc");
                         StringBuilder sbCover = new StringBuilder();
                         sbCover.Append("<table>");
@@ -654,7 +653,7 @@ namespace Submittal_Document
                         sbCover.Append("</td></tr>");
 
                         sbCover.Append("<tr><td align=right>");
-                        sbCover.Append(Datee);
+                        sbCover.Append(Date);
                         sbCover.Append("</td></tr>");
                         sbCover.Append("<tr><td align=right>Project No. ");
                         sbCover.Append(ProjectNum);
@@ -663,7 +662,7 @@ namespace Submittal_Document
                         sbCover.Append("<tr><td><br/></td></tr>");
                         sbCover.Append("<tr><td><br/></td></tr>");
                         sbCover.Append("<tr><td>");
-                        sbCover.Append(Compnay);
+                        sbCover.Append(Company);
                         sbCover.Append("</td></tr>");
                         sbCover.Append("<tr><td>");
                         sbCover.Append(CompAddress1);
@@ -676,18 +675,18 @@ namespace Submittal_Document
                         sbCover.Append(CompPhone);
                         sbCover.Append("</td></tr>");
                         submitter = ini.GetValue("Head_Writer", "SubmittalDoc");
-                        Compt = ini.GetValue("Head3_SalesmanEm", "SubmittalDoc");
+                        SalesmanEmail = ini.GetValue("Head3_SalesmanEm", "SubmittalDoc");
                         cutsettype = ini.GetValue("CutsheetNoType", "SubmittalDoc");
                         sbCover.Append("<tr><td>");
                         sbCover.Append(submitter);
                         sbCover.Append("</td></tr>");
                         // Only a value that starts exactly with "Email: " is shown. Substring(7)
                         // removes that seven-character prefix.
-                        salesmanEmail = Compt.IndexOf("Email: ");
-                        if (salesmanEmail == 0)
+                        emailIndex = SalesmanEmail.IndexOf("Email: ");
+                        if (emailIndex == 0)
                         {
                             sbCover.Append("<tr><td>");
-                            sbCover.Append(Compt.Substring(7));
+                            sbCover.Append(SalesmanEmail.Substring(7));
                             sbCover.Append("</td></tr>");
                         }
 
@@ -763,12 +762,12 @@ namespace Submittal_Document
                     PdfCopy writer = null;
                     PdfImportedPage page = null;
                     int srcpagecnt = 1;
-                    List<string> str = new List<string>();
-                    List<FileList> str1List = new List<FileList>();
-                    var dataNow = DateTime.Now;
+                    List<string> mergeFiles = new List<string>();
+                    List<FileList> orderedFiles = new List<FileList>();
+                    var now = DateTime.Now;
                     // Used for the default output name and for the missing-files report name. When
                     // PDFfilenameout is set, that exact path is used instead.
-                    string datenow = Convert.ToString(dataNow.ToString("yyyy-MM-dd-hh-mm-ss"));
+                    string datenow = Convert.ToString(now.ToString("yyyy-MM-dd-hh-mm-ss"));
                     string reportpaths;
                     if (filenameout != "")
                     {
@@ -779,7 +778,7 @@ namespace Submittal_Document
                         reportpaths = System.IO.Path.GetTempPath() + "Submittal_" + datenow + ".pdf";
                     }
                     StringBuilder txbTOC = new StringBuilder();
-                    bool HaveCoverPage = false;
+                    bool partListed = false;
                     txbTOC.Append("<table>");
                     txbTOC.Append("<tr><td align=Center colspan=3><h3>Table of Contents</h3></td></tr>");
                     StringBuilder sbDataBind = new StringBuilder();
@@ -873,23 +872,23 @@ namespace Submittal_Document
                             bool DMM = false;
                             bool writecutsheetpages = true;
                             bool CSTPT = false;
-                            string whichexcel = "";
+                            string partprefix = "";
                             string checkpart = Convert.ToString(odt.Rows[i]["PARTNUM"]);
                             if (checkpart != "")
                             {
-                                whichexcel = (checkpart + "   ").Substring(0, 3);
+                                partprefix = (checkpart + "   ").Substring(0, 3);
                             }
                             else
                             {
-                                whichexcel = "x";
+                                partprefix = "x";
                             }
                             // A DMM part is treated as DMM only if its IMAGECSTPT flag is "True".
-                            if (whichexcel == "DMM" && Convert.ToString(odt.Rows[i]["IMAGECSTPT"]) != "True")
+                            if (partprefix == "DMM" && Convert.ToString(odt.Rows[i]["IMAGECSTPT"]) != "True")
                             {
-                                whichexcel = "x";
+                                partprefix = "x";
                             }
 
-                            if (includeallitems == "All" || whichexcel == "DMM")
+                            if (includeallitems == "All" || partprefix == "DMM")
                             {
                                 CSTPT = true;
                             }
@@ -955,11 +954,11 @@ namespace Submittal_Document
                                 ole_con.Open();
                                 DataSet dtSet = new DataSet();
                                 adapter.Fill(dtSet, "Items");
-                                DataTable dr = dtSet.Tables[0];
+                                DataTable items = dtSet.Tables[0];
                                 string NOCUTSHEET = Convert.ToString(odt.Rows[i]["NOCUTSHEET"]);
                                 // A part with no Items row is logged as missing unless the line is
                                 // marked NOCUTSHEET.
-                                if (dr.Rows.Count == 0 && NOCUTSHEET != "True")
+                                if (items.Rows.Count == 0 && NOCUTSHEET != "True")
                                 {
                                     listMissingFile.Add("Project " + WORKNUM + "  Line " + LCT + " " + Convert.ToString(odt.Rows[i]["PARTNUM"]));
                                     ole_con.Close();
@@ -973,33 +972,33 @@ namespace Submittal_Document
                                     {
                                         if (coverpage)
                                         {
-                                            str.Add(coverpath);
-                                            str1List.Add(new FileList() { filePath = coverpath, order = 1 });
+                                            mergeFiles.Add(coverpath);
+                                            orderedFiles.Add(new FileList() { filePath = coverpath, order = 1 });
                                         }
                                     }
-                                    List<string> cntfilepath = new List<string>();
+                                    List<string> listedParts = new List<string>();
                                     string strDispPart = "";
 
-                                    // A LIKE lookup can return several rows. cntfilepath skips any
+                                    // A LIKE lookup can return several rows. listedParts skips any
                                     // repeat of the same ItemPartNo within this lookup.
-                                    foreach (DataRow drow in dr.Rows)
+                                    foreach (DataRow drow in items.Rows)
                                     {
                                         if (NOCUTSHEET != "True")
                                         {
-                                            string DatasPart = drow.Field<string>("ItemPartNo");
-                                            string StrErrText = "";
-                                            string orignamepathpath = "";
+                                            string itemPartNo = drow.Field<string>("ItemPartNo");
+                                            string openWithText = "";
+                                            string originalpath = "";
                                             string filepathandname = "";
-                                            if (cntfilepath.Count == 0)
+                                            if (listedParts.Count == 0)
                                             {
-                                                cntfilepath.Add(DatasPart);
+                                                listedParts.Add(itemPartNo);
                                             }
                                             else
                                             {
-                                                HaveCoverPage = cntfilepath.Contains(DatasPart);
-                                                if (!HaveCoverPage)
+                                                partListed = listedParts.Contains(itemPartNo);
+                                                if (!partListed)
                                                 {
-                                                    cntfilepath.Add(DatasPart);
+                                                    listedParts.Add(itemPartNo);
                                                 }
                                                 else
                                                 {
@@ -1143,12 +1142,12 @@ namespace Submittal_Document
                                                 // and extension check case-insensitive. A web
                                                 // address is downloaded as it was written, since
                                                 // web servers may tell case apart.
-                                                orignamepathpath = filepathandname;
+                                                originalpath = filepathandname;
                                                 filepathandname = filepathandname.ToLower();
-                                                sourcepath = orignamepathpath;
+                                                sourcepath = originalpath;
                                                 if (filepathandname.StartsWith("http:") || filepathandname.StartsWith("https:"))
                                                 {
-                                                    filepathandname = DownloadFile(orignamepathpath);
+                                                    filepathandname = DownloadFile(originalpath);
                                                 }
 
                                                 string extension = Path.GetExtension(filepathandname);
@@ -1157,7 +1156,7 @@ namespace Submittal_Document
                                                 int fileinc = 0;
                                                 if (extension == ".doc" || extension == ".docx")
                                                 {
-                                                    StrErrText = "Open with Word ";
+                                                    openWithText = "Open with Word ";
                                                     // newcount is added to the converted file name so
                                                     // that two sources with the same base name do not
                                                     // overwrite each other's PDF.
@@ -1165,17 +1164,17 @@ namespace Submittal_Document
                                                     appended = fileinc.ToString() + ".pdf";
                                                     filepathandname = App_Code.ConvertWordToPDF.ConvertToPdf(filepathandname, Path.Combine(System.IO.Path.GetTempPath(), Path.GetFileNameWithoutExtension(filepathandname) + appended), Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatPDF);
                                                     newcount++;
-                                                    StrErrText = "";
+                                                    openWithText = "";
                                                 }
                                                 else if (extension == ".xls" || extension == ".xlsx")
                                                 {
-                                                    StrErrText = "Open with Excel ";
+                                                    openWithText = "Open with Excel ";
 
                                                     fileinc = newcount;
                                                     appended = fileinc.ToString() + ".pdf";
                                                     filepathandname = App_Code.ConvertExcelToPDF.ConvertToPdf(filepathandname, Path.Combine(System.IO.Path.GetTempPath(), Path.GetFileNameWithoutExtension(filepathandname) + appended));
                                                     newcount++;
-                                                    StrErrText = "";
+                                                    openWithText = "";
                                                 }
 
                                                 filepath = "Reading " + filepathandname;
@@ -1200,8 +1199,8 @@ namespace Submittal_Document
                                                 // (2).
                                                 writer = new PdfCopy(doc, new FileStream(System.IO.Path.GetTempPath() + (srcpagecnt), FileMode.Create));
                                                 downloadpath = System.IO.Path.GetTempPath() + (srcpagecnt);
-                                                str.Add(downloadpath);
-                                                str1List.Add(new FileList() { filePath = downloadpath, order = srcpagecnt + 2 });
+                                                mergeFiles.Add(downloadpath);
+                                                orderedFiles.Add(new FileList() { filePath = downloadpath, order = srcpagecnt + 2 });
                                                 srcpagecnt++;
                                                 doc.Open();
 
@@ -1269,11 +1268,11 @@ namespace Submittal_Document
                                                                 dfontsize = 12;
                                                                 dfonttype = "Helvetica";
                                                             }
-                                                            Font fix1 = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font dateFont = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(Datee, fix1),
+                                                                    new Phrase(Date, dateFont),
                                                             dx, dy, 0f);
                                                             stamps.AlterContents();
 
@@ -1282,18 +1281,18 @@ namespace Submittal_Document
                                                             int tfontsize = 0;
                                                             string tfonttype = "";
 
-                                                            string datefield0 = iniCoordinate.GetValue("Titlefield", "SubmittalDocCoverPageFieldsPosition");
-                                                            if (datefield0 != "")
+                                                            string titlefield = iniCoordinate.GetValue("Titlefield", "SubmittalDocCoverPageFieldsPosition");
+                                                            if (titlefield != "")
                                                             {
-                                                                tx = Convert.ToSingle(datefield0.Substring(0, datefield0.IndexOf(",")));
-                                                                spaceindex = datefield0.IndexOf(",");
-                                                                datefield0 = datefield0.Substring(spaceindex + 1, datefield0.Length - (spaceindex + 1));
-                                                                ty = Convert.ToSingle(datefield0.Substring(0, datefield0.IndexOf(",")));
-                                                                spaceindex = datefield0.IndexOf(",");
-                                                                datefield0 = datefield0.Substring(spaceindex + 1, datefield0.Length - (spaceindex + 1));
-                                                                tfontsize = int.Parse(datefield0.Substring(0, datefield0.IndexOf(",")));
-                                                                spaceindex = datefield0.IndexOf(",");
-                                                                tfonttype = datefield0.Substring(spaceindex + 1, datefield0.Length - (spaceindex + 1));
+                                                                tx = Convert.ToSingle(titlefield.Substring(0, titlefield.IndexOf(",")));
+                                                                spaceindex = titlefield.IndexOf(",");
+                                                                titlefield = titlefield.Substring(spaceindex + 1, titlefield.Length - (spaceindex + 1));
+                                                                ty = Convert.ToSingle(titlefield.Substring(0, titlefield.IndexOf(",")));
+                                                                spaceindex = titlefield.IndexOf(",");
+                                                                titlefield = titlefield.Substring(spaceindex + 1, titlefield.Length - (spaceindex + 1));
+                                                                tfontsize = int.Parse(titlefield.Substring(0, titlefield.IndexOf(",")));
+                                                                spaceindex = titlefield.IndexOf(",");
+                                                                tfonttype = titlefield.Substring(spaceindex + 1, titlefield.Length - (spaceindex + 1));
                                                             }
                                                             else
                                                             {
@@ -1302,11 +1301,11 @@ namespace Submittal_Document
                                                                 tfontsize = 18;
                                                                 tfonttype = "Helvetica";
                                                             }
-                                                            Font fix2 = iTextSharp.text.FontFactory.GetFont(tfonttype, (float)tfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font titleFont = iTextSharp.text.FontFactory.GetFont(tfonttype, (float)tfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(Title, fix2),
+                                                                    new Phrase(Title, titleFont),
                                                             tx, ty, 0f);
                                                             stamps.AlterContents();
 
@@ -1315,18 +1314,18 @@ namespace Submittal_Document
                                                             int cpfontsize = 0;
                                                             string cpfonttype = "";
 
-                                                            string clientname = iniCoordinate.GetValue("Title2field", "SubmittalDocCoverPageFieldsPosition");
-                                                            if (clientname != "")
+                                                            string title2field = iniCoordinate.GetValue("Title2field", "SubmittalDocCoverPageFieldsPosition");
+                                                            if (title2field != "")
                                                             {
-                                                                cpx = Convert.ToSingle(clientname.Substring(0, clientname.IndexOf(",")));
-                                                                spaceindex = clientname.IndexOf(",");
-                                                                clientname = clientname.Substring(spaceindex + 1, clientname.Length - (spaceindex + 1));
-                                                                cpy = Convert.ToSingle(clientname.Substring(0, clientname.IndexOf(",")));
-                                                                spaceindex = clientname.IndexOf(",");
-                                                                clientname = clientname.Substring(spaceindex + 1, clientname.Length - (spaceindex + 1));
-                                                                cpfontsize = int.Parse(clientname.Substring(0, clientname.IndexOf(",")));
-                                                                spaceindex = clientname.IndexOf(",");
-                                                                cpfonttype = clientname.Substring(spaceindex + 1, clientname.Length - (spaceindex + 1));
+                                                                cpx = Convert.ToSingle(title2field.Substring(0, title2field.IndexOf(",")));
+                                                                spaceindex = title2field.IndexOf(",");
+                                                                title2field = title2field.Substring(spaceindex + 1, title2field.Length - (spaceindex + 1));
+                                                                cpy = Convert.ToSingle(title2field.Substring(0, title2field.IndexOf(",")));
+                                                                spaceindex = title2field.IndexOf(",");
+                                                                title2field = title2field.Substring(spaceindex + 1, title2field.Length - (spaceindex + 1));
+                                                                cpfontsize = int.Parse(title2field.Substring(0, title2field.IndexOf(",")));
+                                                                spaceindex = title2field.IndexOf(",");
+                                                                cpfonttype = title2field.Substring(spaceindex + 1, title2field.Length - (spaceindex + 1));
                                                             }
                                                             else
                                                             {
@@ -1336,11 +1335,11 @@ namespace Submittal_Document
                                                                 cpfonttype = "Helvetica";
                                                             }
 
-                                                            Font fix3 = iTextSharp.text.FontFactory.GetFont(cpfonttype, (float)cpfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font title2Font = iTextSharp.text.FontFactory.GetFont(cpfonttype, (float)cpfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(Title2, fix3),
+                                                                    new Phrase(Title2, title2Font),
                                                             cpx, cpy, 0f);
                                                             stamps.AlterContents();
 
@@ -1349,18 +1348,18 @@ namespace Submittal_Document
                                                             int cnfontsize = 0;
                                                             string cnfonttype = "";
 
-                                                            string clientname2 = iniCoordinate.GetValue("ClientNanefield", "SubmittalDocCoverPageFieldsPosition");
-                                                            if (clientname2 != "")
+                                                            string clientnamefield = iniCoordinate.GetValue("ClientNanefield", "SubmittalDocCoverPageFieldsPosition");
+                                                            if (clientnamefield != "")
                                                             {
-                                                                cnx = Convert.ToSingle(clientname2.Substring(0, clientname2.IndexOf(",")));
-                                                                spaceindex = clientname2.IndexOf(",");
-                                                                clientname2 = clientname2.Substring(spaceindex + 1, clientname2.Length - (spaceindex + 1));
-                                                                cny = Convert.ToSingle(clientname2.Substring(0, clientname2.IndexOf(",")));
-                                                                spaceindex = clientname2.IndexOf(",");
-                                                                clientname2 = clientname2.Substring(spaceindex + 1, clientname2.Length - (spaceindex + 1));
-                                                                cnfontsize = int.Parse(clientname2.Substring(0, clientname2.IndexOf(",")));
-                                                                spaceindex = clientname2.IndexOf(",");
-                                                                cnfonttype = clientname2.Substring(spaceindex + 1, clientname2.Length - (spaceindex + 1));
+                                                                cnx = Convert.ToSingle(clientnamefield.Substring(0, clientnamefield.IndexOf(",")));
+                                                                spaceindex = clientnamefield.IndexOf(",");
+                                                                clientnamefield = clientnamefield.Substring(spaceindex + 1, clientnamefield.Length - (spaceindex + 1));
+                                                                cny = Convert.ToSingle(clientnamefield.Substring(0, clientnamefield.IndexOf(",")));
+                                                                spaceindex = clientnamefield.IndexOf(",");
+                                                                clientnamefield = clientnamefield.Substring(spaceindex + 1, clientnamefield.Length - (spaceindex + 1));
+                                                                cnfontsize = int.Parse(clientnamefield.Substring(0, clientnamefield.IndexOf(",")));
+                                                                spaceindex = clientnamefield.IndexOf(",");
+                                                                cnfonttype = clientnamefield.Substring(spaceindex + 1, clientnamefield.Length - (spaceindex + 1));
                                                             }
                                                             else
                                                             {
@@ -1370,11 +1369,11 @@ namespace Submittal_Document
                                                                 cnfonttype = "Helvetica";
                                                             }
 
-                                                            Font fix4 = iTextSharp.text.FontFactory.GetFont(cnfonttype, (float)cnfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font clientNameFont = iTextSharp.text.FontFactory.GetFont(cnfonttype, (float)cnfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(ClientNane, fix4),
+                                                                    new Phrase(ClientNane, clientNameFont),
                                                             cnx, cny, 0f);
                                                             stamps.AlterContents();
 
@@ -1404,11 +1403,11 @@ namespace Submittal_Document
                                                                 adfonttype = "Helvetica";
                                                             }
 
-                                                            Font fix5 = iTextSharp.text.FontFactory.GetFont(adfonttype, (float)adfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font address1Font = iTextSharp.text.FontFactory.GetFont(adfonttype, (float)adfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(Address1, fix5),
+                                                                    new Phrase(Address1, address1Font),
                                                             adx, ady, 0f);
                                                             stamps.AlterContents();
 
@@ -1438,11 +1437,11 @@ namespace Submittal_Document
                                                                 ad2fonttype = "Helvetica";
                                                             }
 
-                                                            Font fix6 = iTextSharp.text.FontFactory.GetFont(ad2fonttype, (float)ad2fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font address2Font = iTextSharp.text.FontFactory.GetFont(ad2fonttype, (float)ad2fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(Address2, fix6),
+                                                                    new Phrase(Address2, address2Font),
                                                             ad2x, ad2y, 0f);
                                                             stamps.AlterContents();
 
@@ -1472,11 +1471,11 @@ namespace Submittal_Document
                                                                 ad3fonttype = "Helvetica";
                                                             }
 
-                                                            Font fix7 = iTextSharp.text.FontFactory.GetFont(ad3fonttype, (float)ad3fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font address3Font = iTextSharp.text.FontFactory.GetFont(ad3fonttype, (float)ad3fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(Address3, fix7),
+                                                                    new Phrase(Address3, address3Font),
                                                             ad3x, ad3y, 0f);
                                                             stamps.AlterContents();
 
@@ -1501,11 +1500,11 @@ namespace Submittal_Document
                                                                 dfontsize = 12;
                                                                 dfonttype = "Helvetica";
                                                             }
-                                                            Font fix11 = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font projectFont = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase("Project No. " + ProjectNum, fix11),
+                                                                    new Phrase("Project No. " + ProjectNum, projectFont),
                                                             dx, dy, 0f);
                                                             stamps.AlterContents();
 
@@ -1518,27 +1517,27 @@ namespace Submittal_Document
                                                             string sfonttype = "Helvetica";
 
 
-                                                            Font fix12 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font submitterFont = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(submitter, fix12),
+                                                                    new Phrase(submitter, submitterFont),
                                                             sx, sy, 0f);
                                                             stamps.AlterContents();
 
-                                                            salesmanEmail = Compt.IndexOf("Email: ");
-                                                            if (salesmanEmail == 0)
+                                                            emailIndex = SalesmanEmail.IndexOf("Email: ");
+                                                            if (emailIndex == 0)
                                                             {
                                                                 sx = 315;
                                                                 sy = 295;
                                                                 sfontsize = 10;
                                                                 sfonttype = "Helvetica";
-                                                                Font fix13 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                                Font emailFont = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
 
                                                                 stamps = writer.CreatePageStamp(page);
                                                                 ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                         Element.ALIGN_CENTER,
-                                                                        new Phrase(Compt.Substring(7), fix13),
+                                                                        new Phrase(SalesmanEmail.Substring(7), emailFont),
                                                                 sx, sy, 0f);
                                                                 stamps.AlterContents();
                                                             }
@@ -1564,11 +1563,11 @@ namespace Submittal_Document
                                                             {
                                                                 cutshetData = "";
                                                             }
-                                                            Font fix14 = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font headingFont = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(cutshetData, fix14),
+                                                                    new Phrase(cutshetData, headingFont),
                                                             sx, sy, 0f);
                                                             stamps.AlterContents();
 
@@ -1577,7 +1576,7 @@ namespace Submittal_Document
                                                         }
                                                         else
                                                         {
-                                                            Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font font = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
 
                                                             // For DMM pages, the top label is only stamped on
@@ -1585,13 +1584,13 @@ namespace Submittal_Document
                                                             if (Dnopartnumber && show_Partnumber == "Yes" && Show_Top_Part_Number == "Yes")
                                                                 ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                         Element.ALIGN_CENTER,
-                                                                        new Phrase(strDispPart, fix),
+                                                                        new Phrase(strDispPart, font),
                                                                 300f, 770f, 0f);
 
                                                             if (Show_Page_Number == "Yes")
                                                                 ColumnText.ShowTextAligned(stamps.GetUnderContent(),
                                                                     Element.ALIGN_LEFT,
-                                                                    new Phrase("Page " + pagenumber, fix),
+                                                                    new Phrase("Page " + pagenumber, font),
                                                             x, y, 0f);
                                                             // A call to AlterContents is needed to apply the
                                                             // stamped text to the imported page before AddPage.
@@ -1600,18 +1599,18 @@ namespace Submittal_Document
                                                     }
                                                     else
                                                     {
-                                                        Font fix = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                        Font font = iTextSharp.text.FontFactory.GetFont("Helvetica", 12, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                         stamps = writer.CreatePageStamp(page);
 
                                                         if (writecutsheetpages && Show_Top_Part_Number == "Yes" && show_Partnumber == "Yes")
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
-                                                                    new Phrase(strDispPart, fix),
+                                                                    new Phrase(strDispPart, font),
                                                             300f, 770f, 0f);
                                                         if (Show_Page_Number == "Yes")
                                                             ColumnText.ShowTextAligned(stamps.GetUnderContent(),
                                                                 Element.ALIGN_LEFT,
-                                                                new Phrase("Page " + pagenumber, fix),
+                                                                new Phrase("Page " + pagenumber, font),
                                                         x, y, 0f);
                                                         stamps.AlterContents();
                                                     }
@@ -1636,27 +1635,27 @@ namespace Submittal_Document
                                                 if (srcReader != null) srcReader.Close();
                                                 if (writer != null) writer.Os.Close();
                                                 ole_con.Close();
-                                                listOfBadFiles.Add("Project " + WORKNUM + "  Line " + LCT + " " + StrErrText + DatasPart);
+                                                listOfBadFiles.Add("Project " + WORKNUM + "  Line " + LCT + " " + openWithText + itemPartNo);
                                                 if (strErrText.IndexOf("Error") > 0)
                                                 {
-                                                    listOfBadFiles.Add("Source Path " + orignamepathpath);
+                                                    listOfBadFiles.Add("Source Path " + originalpath);
                                                     listOfBadFiles.Add(strErrText);
                                                 }
                                                 else
                                                 {
-                                                    listOfBadFiles.Add("Source Path " + orignamepathpath + " Not Found.");
+                                                    listOfBadFiles.Add("Source Path " + originalpath + " Not Found.");
                                                 }
                                                 haserrorOccured = true;
                                                 DisplayErrorLogsInWindow("");
-                                                DisplayErrorLogsInWindow(StrErrText + "Project " + WORKNUM + "  Line " + LCT + " " + "Part number " + DatasPart);
+                                                DisplayErrorLogsInWindow(openWithText + "Project " + WORKNUM + "  Line " + LCT + " " + "Part number " + itemPartNo);
                                                 if (strErrText.IndexOf("Error") > 0)
                                                 {
-                                                    DisplayErrorLogsInWindow("Source Path " + orignamepathpath);
+                                                    DisplayErrorLogsInWindow("Source Path " + originalpath);
                                                     DisplayErrorLogsInWindow(strErrText);
                                                 }
                                                 else
                                                 {
-                                                    DisplayErrorLogsInWindow("Source Path " + orignamepathpath + " Not Found.");
+                                                    DisplayErrorLogsInWindow("Source Path " + originalpath + " Not Found.");
                                                 }
                                                 DisplayLogsInWindow("");
 
@@ -1730,17 +1729,17 @@ namespace Submittal_Document
                         string coverpage2 = CreateTOC(txbTOC.ToString());
                         if (action.ToLower() == "create submittal doc")
                         {
-                            str.Add(coverpage2);
+                            mergeFiles.Add(coverpage2);
                             // Without a generated cover, the TOC gets order 3. That ties with the
                             // first item, and because OrderBy is stable the TOC goes after it.
                             // This puts the list's own cover item first and the TOC second.
-                            if (coverpage) str1List.Add(new FileList() { filePath = coverpage2, order = 2 }); else str1List.Add(new FileList() { filePath = coverpage2, order = 3 });
-                            str = str1List.OrderBy(f => f.order).Select(f => f.filePath).ToList<string>();
+                            if (coverpage) orderedFiles.Add(new FileList() { filePath = coverpage2, order = 2 }); else orderedFiles.Add(new FileList() { filePath = coverpage2, order = 3 });
+                            mergeFiles = orderedFiles.OrderBy(f => f.order).Select(f => f.filePath).ToList<string>();
                         }
 
-                        // In view mode, str holds only the item files in the order they were
+                        // In view mode, mergeFiles holds only the item files in the order they were
                         // added.
-                        Merge(str, reportpaths);
+                        Merge(mergeFiles, reportpaths);
 
                         DisplayLogsInWindow("");
                         DisplayLogsInWindow("File generated successfully..!");
@@ -2089,7 +2088,7 @@ namespace Submittal_Document
             }
         }
 
-        private void btnCancel_Click_1(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             backgroundWorker1.CancelAsync();
             // Exits at once, without waiting for the worker to notice the cancel.
@@ -2148,14 +2147,14 @@ namespace Submittal_Document
             {
                 DisplayLogsInWindow("");
                 DisplayLogsInWindow("Application will be closed automatically");
-                closeTimer = new System.Threading.Timer(timerC, null, 15000, 15000);
+                closeTimer = new System.Threading.Timer(CloseApplication, null, 15000, 15000);
             }
             catch (Exception ex)
             {
                 ex.Message.ToString();
             }
         }
-        private void timerC(Object state)
+        private void CloseApplication(Object state)
         {
             Application.Exit();
         }
@@ -2364,7 +2363,7 @@ namespace Submittal_Document
             this.btnCancel.TabIndex = 8;
             this.btnCancel.Text = "Exit Application";
             this.btnCancel.UseVisualStyleBackColor = true;
-            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click_1);
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // backgroundWorker1
             // 
