@@ -270,15 +270,6 @@ namespace Submittal_Document
             // footer stamp.
             float x = 290;
             float y = 14;
-            StringBuilder strResult = new StringBuilder();
-            StringBuilder strResult1 = new StringBuilder();
-            StringBuilder strFileslog = new StringBuilder();
-            string actionValue = string.Empty;
-            string selectedFile = string.Empty;
-            string fileName = string.Empty;
-            string filepath = string.Empty;
-            string sbomain = string.Empty;
-            bool CoverPagePrinted = false;
             // These flags make sure each page-number correction inside the item loop is applied at
             // most once per run.
             bool firstcall = false;
@@ -332,13 +323,11 @@ namespace Submittal_Document
                     Document doc = null;
                     PdfCopy writer = null;
                     PdfImportedPage page = null;
-                    int srcpagecnt = 1;
-                    List<string> fileList = new List<string>();
                     var now = DateTime.Now;
                     // The timestamp in the file name keeps repeated runs from overwriting each
                     // other's output. Two runs within the same second would still write to the
                     // same name.
-                    string datenow = Convert.ToString(now.ToString("yyyyMMMMdddhhmmss"));
+                    string datenow = now.ToString("yyyyMMMMdddhhmmss");
                     string outputpath = Path.GetTempPath() + "Submittal_" + datenow + ".pdf";
 
                     try
@@ -372,10 +361,9 @@ namespace Submittal_Document
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         haserrorOccured = true;
-                        ex.Message.ToString();
                     }
                     if (!haserrorOccured && showResult.ToLower() != "yes")
                     {
@@ -390,7 +378,7 @@ namespace Submittal_Document
                         string strErrText = "";
                         try
                         {
-                            string strDispPart = (!string.IsNullOrWhiteSpace(Convert.ToString(manufacturer)) ? manufacturer + " - " + DisplayPtNum : DisplayPtNum);
+                            string strDispPart = (!string.IsNullOrWhiteSpace(manufacturer) ? manufacturer + " - " + DisplayPtNum : DisplayPtNum);
 
                             // Web sources are downloaded to a temp file first. Local sources are
                             // built by joining the high-level root, the low-level path and the
@@ -427,15 +415,9 @@ namespace Submittal_Document
                                 strErrText = " File Not Found.";
                             }
 
-                            string tmppath = sPath;
                             srcReader = new PdfReader(sPath);
                             doc = new Document(srcReader.GetPageSizeWithRotation(1));
                             writer = new PdfCopy(doc, new FileStream(outputpath, FileMode.Create));
-                            // This path is only recorded in fileList; nothing is written there in
-                            // this branch.
-                            string strCoverPage = System.IO.Path.GetTempPath() + partnumber;
-                            fileList.Add(strCoverPage);
-                            srcpagecnt++;
                             doc.Open();
 
                             // Blank start page or page count is treated as 0. A start page of 0
@@ -553,7 +535,7 @@ namespace Submittal_Document
                                 string Upload = ini.GetValue("Upload", "SubmittalDoc");
                                 if (Upload.ToLower() == "yes")
                                 {
-                                    bool blfile = SendMail(Convert.ToString(outputpath));
+                                    bool blfile = SendMail(outputpath);
                                     if (blfile)
                                     {
                                         DisplayLogsInWindow("");
@@ -767,7 +749,7 @@ namespace Submittal_Document
                     var now = DateTime.Now;
                     // Used for the default output name and for the missing-files report name. When
                     // PDFfilenameout is set, that exact path is used instead.
-                    string datenow = Convert.ToString(now.ToString("yyyy-MM-dd-hh-mm-ss"));
+                    string datenow = now.ToString("yyyy-MM-dd-hh-mm-ss");
                     string reportpaths;
                     if (filenameout != "")
                     {
@@ -786,11 +768,9 @@ namespace Submittal_Document
                     // The page column takes whatever is left.
                     string percentage1 = "39%";
                     string percentage2 = "51%";
-                    string a = percentage1;
-                    sbDataBind.Append("<tr><td width=" + a + "><h6><strong>Part Number");
+                    sbDataBind.Append("<tr><td width=" + percentage1 + "><h6><strong>Part Number");
                     sbDataBind.Append("</h6></td>");
-                    string b = percentage2;
-                    sbDataBind.Append("<td width=" + b + "><h6>");
+                    sbDataBind.Append("<td width=" + percentage2 + "><h6>");
                     sbDataBind.Append("Description");
                     sbDataBind.Append("</h6></td>");
                     sbDataBind.Append("<td align=right><h6>");
@@ -1019,7 +999,6 @@ namespace Submittal_Document
                                                 {
                                                     string fdesc1 = Convert.ToString(odt.Rows[i]["fdesc"]);
                                                     int index1 = fdesc1.IndexOf("|");
-                                                    int len = fdesc1.Length;
                                                     if (index1 > 0)
                                                     {
                                                         strDispPart = fdesc1.Substring(0, index1);
@@ -1037,11 +1016,11 @@ namespace Submittal_Document
                                                     // to ItemPartNo.
                                                     if (show_Manufacturer == "Yes")
                                                     {
-                                                        strDispPart = (!string.IsNullOrWhiteSpace(Convert.ToString(drow.Field<string>("Manufacturer"))) ? drow.Field<string>("Manufacturer") + " - " + drow.Field<string>("DisplayPtNum") : drow.Field<string>("ItemPartNo"));
+                                                        strDispPart = (!string.IsNullOrWhiteSpace(drow.Field<string>("Manufacturer")) ? drow.Field<string>("Manufacturer") + " - " + drow.Field<string>("DisplayPtNum") : drow.Field<string>("ItemPartNo"));
                                                     }
                                                     else
                                                     {
-                                                        strDispPart = (!string.IsNullOrWhiteSpace(Convert.ToString(drow.Field<string>("DisplayPtNum"))) ? drow.Field<string>("DisplayPtNum") : drow.Field<string>("ItemPartNo"));
+                                                        strDispPart = (!string.IsNullOrWhiteSpace(drow.Field<string>("DisplayPtNum")) ? drow.Field<string>("DisplayPtNum") : drow.Field<string>("ItemPartNo"));
                                                     }
 
                                                 }
@@ -1088,13 +1067,11 @@ namespace Submittal_Document
                                                 // the page this item starts on. It is appended to
                                                 // the TOC only after the document copies without
                                                 // error.
-                                                string a1 = percentage1;
-                                                sbDataBinding.Append("<tr><td width=" + a1 + "><h6>");
+                                                sbDataBinding.Append("<tr><td width=" + percentage1 + "><h6>");
                                                 if (!DMM || Partnumber == "DMM-ELINE-PART")
                                                 {
                                                     string fdesc1 = Convert.ToString(odt.Rows[i]["fdesc"]);
                                                     int index1 = fdesc1.IndexOf("|");
-                                                    int len = fdesc1.Length;
                                                     if (index1 > 0)
                                                     {
                                                         fdesc1 = fdesc1.Substring(0, index1);
@@ -1104,8 +1081,7 @@ namespace Submittal_Document
                                                 else
                                                     sbDataBinding.Append("");
                                                 sbDataBinding.Append("</h6></td>");
-                                                string b1 = percentage2;
-                                                sbDataBinding.Append("<td width=" + b1 + "><h6>");
+                                                sbDataBinding.Append("<td width=" + percentage2 + "><h6>");
                                                 string fname2 = Convert.ToString(odt.Rows[i]["fdesc"]).Trim();
                                                 int pipeindex = fname2.IndexOf("|");
                                                 int length = fname2.Length;
@@ -1153,15 +1129,13 @@ namespace Submittal_Document
                                                 string extension = Path.GetExtension(filepathandname);
                                                 extension = extension.ToLower();
                                                 string appended = "";
-                                                int fileinc = 0;
                                                 if (extension == ".doc" || extension == ".docx")
                                                 {
                                                     openWithText = "Open with Word ";
                                                     // newcount is added to the converted file name so
                                                     // that two sources with the same base name do not
                                                     // overwrite each other's PDF.
-                                                    fileinc = newcount;
-                                                    appended = fileinc.ToString() + ".pdf";
+                                                    appended = newcount.ToString() + ".pdf";
                                                     filepathandname = App_Code.ConvertWordToPDF.ConvertToPdf(filepathandname, Path.Combine(System.IO.Path.GetTempPath(), Path.GetFileNameWithoutExtension(filepathandname) + appended), Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatPDF);
                                                     newcount++;
                                                     openWithText = "";
@@ -1170,14 +1144,12 @@ namespace Submittal_Document
                                                 {
                                                     openWithText = "Open with Excel ";
 
-                                                    fileinc = newcount;
-                                                    appended = fileinc.ToString() + ".pdf";
+                                                    appended = newcount.ToString() + ".pdf";
                                                     filepathandname = App_Code.ConvertExcelToPDF.ConvertToPdf(filepathandname, Path.Combine(System.IO.Path.GetTempPath(), Path.GetFileNameWithoutExtension(filepathandname) + appended));
                                                     newcount++;
                                                     openWithText = "";
                                                 }
 
-                                                filepath = "Reading " + filepathandname;
                                                 if (File.Exists(filepathandname))
                                                 {
                                                     // As in add/edit, the reason is decided before
@@ -1268,7 +1240,7 @@ namespace Submittal_Document
                                                                 dfontsize = 12;
                                                                 dfonttype = "Helvetica";
                                                             }
-                                                            Font dateFont = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font dateFont = iTextSharp.text.FontFactory.GetFont(dfonttype, dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1301,7 +1273,7 @@ namespace Submittal_Document
                                                                 tfontsize = 18;
                                                                 tfonttype = "Helvetica";
                                                             }
-                                                            Font titleFont = iTextSharp.text.FontFactory.GetFont(tfonttype, (float)tfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font titleFont = iTextSharp.text.FontFactory.GetFont(tfonttype, tfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1335,7 +1307,7 @@ namespace Submittal_Document
                                                                 cpfonttype = "Helvetica";
                                                             }
 
-                                                            Font title2Font = iTextSharp.text.FontFactory.GetFont(cpfonttype, (float)cpfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font title2Font = iTextSharp.text.FontFactory.GetFont(cpfonttype, cpfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1369,7 +1341,7 @@ namespace Submittal_Document
                                                                 cnfonttype = "Helvetica";
                                                             }
 
-                                                            Font clientNameFont = iTextSharp.text.FontFactory.GetFont(cnfonttype, (float)cnfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font clientNameFont = iTextSharp.text.FontFactory.GetFont(cnfonttype, cnfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1403,7 +1375,7 @@ namespace Submittal_Document
                                                                 adfonttype = "Helvetica";
                                                             }
 
-                                                            Font address1Font = iTextSharp.text.FontFactory.GetFont(adfonttype, (float)adfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font address1Font = iTextSharp.text.FontFactory.GetFont(adfonttype, adfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1437,7 +1409,7 @@ namespace Submittal_Document
                                                                 ad2fonttype = "Helvetica";
                                                             }
 
-                                                            Font address2Font = iTextSharp.text.FontFactory.GetFont(ad2fonttype, (float)ad2fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font address2Font = iTextSharp.text.FontFactory.GetFont(ad2fonttype, ad2fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1471,7 +1443,7 @@ namespace Submittal_Document
                                                                 ad3fonttype = "Helvetica";
                                                             }
 
-                                                            Font address3Font = iTextSharp.text.FontFactory.GetFont(ad3fonttype, (float)ad3fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font address3Font = iTextSharp.text.FontFactory.GetFont(ad3fonttype, ad3fontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1500,7 +1472,7 @@ namespace Submittal_Document
                                                                 dfontsize = 12;
                                                                 dfonttype = "Helvetica";
                                                             }
-                                                            Font projectFont = iTextSharp.text.FontFactory.GetFont(dfonttype, (float)dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font projectFont = iTextSharp.text.FontFactory.GetFont(dfonttype, dfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1517,7 +1489,7 @@ namespace Submittal_Document
                                                             string sfonttype = "Helvetica";
 
 
-                                                            Font submitterFont = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font submitterFont = iTextSharp.text.FontFactory.GetFont(sfonttype, sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1532,7 +1504,7 @@ namespace Submittal_Document
                                                                 sy = 295;
                                                                 sfontsize = 10;
                                                                 sfonttype = "Helvetica";
-                                                                Font emailFont = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                                Font emailFont = iTextSharp.text.FontFactory.GetFont(sfonttype, sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
 
                                                                 stamps = writer.CreatePageStamp(page);
                                                                 ColumnText.ShowTextAligned(stamps.GetOverContent(),
@@ -1563,7 +1535,7 @@ namespace Submittal_Document
                                                             {
                                                                 cutshetData = "";
                                                             }
-                                                            Font headingFont = iTextSharp.text.FontFactory.GetFont(sfonttype, (float)sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
+                                                            Font headingFont = iTextSharp.text.FontFactory.GetFont(sfonttype, sfontsize, iTextSharp.text.Font.BOLD, BaseColor.Black);
                                                             stamps = writer.CreatePageStamp(page);
                                                             ColumnText.ShowTextAligned(stamps.GetOverContent(),
                                                                     Element.ALIGN_CENTER,
@@ -1676,13 +1648,11 @@ namespace Submittal_Document
                                 if (TOC == "True")
                                 {
 
-                                    string b2 = percentage2;
-                                    sbDataBinding.Append("<tr><td width=" + b2 + "><h6>");
+                                    sbDataBinding.Append("<tr><td width=" + percentage2 + "><h6>");
                                     if (!DMM || Partnumber == "DMM-ELINE-PART")
                                     {
                                         string fdesc1 = Convert.ToString(odt.Rows[i]["fdesc"]);
                                         int index1 = fdesc1.IndexOf("|");
-                                        int len = fdesc1.Length;
                                         if (index1 > 0)
                                         {
                                             fdesc1 = fdesc1.Substring(0, index1);
@@ -1692,8 +1662,7 @@ namespace Submittal_Document
                                     else
                                         sbDataBinding.Append("");
                                     sbDataBinding.Append("</h6></td>");
-                                    string b3 = percentage2;
-                                    sbDataBinding.Append("<td width=" + b3 + "><h6>");
+                                    sbDataBinding.Append("<td width=" + percentage2 + "><h6>");
                                     string fname2 = Convert.ToString(odt.Rows[i]["fdesc"]).Trim();
                                     int pipeindex = fname2.IndexOf("|");
                                     int length = fname2.Length;
@@ -1762,7 +1731,7 @@ namespace Submittal_Document
                                 {
                                     for (int k = 0; k < listMissingFile.Count; k++)
                                     {
-                                        string data = Convert.ToString(listMissingFile[k]);
+                                        string data = listMissingFile[k];
                                         contents = contents + data + "\r\n";
                                     }
                                 }
@@ -1771,7 +1740,7 @@ namespace Submittal_Document
                                     contents = contents + Environment.NewLine;
                                     for (int k = 0; k < listOfBadFiles.Count; k++)
                                     {
-                                        string data = Convert.ToString(listOfBadFiles[k]);
+                                        string data = listOfBadFiles[k];
                                         contents = contents + data + "\r\n";
                                     }
                                 }
@@ -1832,7 +1801,7 @@ namespace Submittal_Document
                                 // The low-level path from the sheet is wrapped in backslashes so
                                 // it can be joined directly with the high-level root and the file
                                 // name.
-                                string sourcepath = Convert.ToString("\\" + dt.Rows[i]["LowlevelDataPath"] + "\\");
+                                string sourcepath = "\\" + dt.Rows[i]["LowlevelDataPath"] + "\\";
                                 string documentfilename = Convert.ToString(dt.Rows[i]["DocumentFileName"]);
                                 string startpageno = Convert.ToString(dt.Rows[i]["StartPageNo"]);
                                 string pagecnt = Convert.ToString(dt.Rows[i]["PageCount"]);
@@ -1896,15 +1865,12 @@ namespace Submittal_Document
             }
             catch (Exception ex)
             {
-                strResult.Append(ex.Message);
-                strResult1.Append(ex.Message);
                 DisplayErrorLogsInWindow("");
                 DisplayErrorLogsInWindow(ex.Message);
                 ProgressBarStop(this.progressBar1);
                 DisplayErrorLogsInWindow("-----------------------");
                 DisplayErrorLogsInWindow("Application execution stopped !");
                 ErrorHandiling.ErrorLog.LogFileWrite(ex, logpath, "", false, GetRichTextBoxValue());
-                CoverPagePrinted = true;
             }
         }
 
@@ -1917,7 +1883,6 @@ namespace Submittal_Document
             StringReader sr = new StringReader(strData);
 
             string sWebRootFolder = Path.GetTempFileName();
-            var sw = new StringWriter();
             var fs = new FileStream(sWebRootFolder, FileMode.Create);
             var doc = new Document(PageSize.A4);
             var parser = new HtmlWorker(doc);
@@ -1947,7 +1912,6 @@ namespace Submittal_Document
             StringReader sr = new StringReader(strData);
 
             string sWebRootFolder = Path.GetTempFileName();
-            var sw = new StringWriter();
             var fs = new FileStream(sWebRootFolder, FileMode.Create);
             var doc = new Document(PageSize.A4);
             var parser = new HtmlWorker(doc);
@@ -1993,9 +1957,8 @@ namespace Submittal_Document
                         reader.Close();
                         File.Delete(file);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        ex.Message.ToString();
                         if (reader != null) reader.Close();
                     }
                 });
@@ -2149,9 +2112,8 @@ namespace Submittal_Document
                 DisplayLogsInWindow("Application will be closed automatically");
                 closeTimer = new System.Threading.Timer(CloseApplication, null, 15000, 15000);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
             }
         }
         private void CloseApplication(Object state)
@@ -2182,9 +2144,8 @@ namespace Submittal_Document
                     OleDbDataAdapter da = new OleDbDataAdapter("select * from [Sheet1$]", conn);
                     da.Fill(data);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ex.Message.ToString();
                     throw;
                 }
             }
@@ -2199,8 +2160,6 @@ namespace Submittal_Document
         /// </summary>
         public static bool SendMail(string file)
         {
-
-            bool value = true;
             string path = Path.Combine(System.IO.Path.GetTempPath(), "SubmittalDoc.ini");
             Ini ini = new Ini(path);
 
@@ -2221,7 +2180,6 @@ namespace Submittal_Document
             {
                 if (string.IsNullOrWhiteSpace(smtp) || string.IsNullOrWhiteSpace(smtpacct) || string.IsNullOrWhiteSpace(smtppswd) || string.IsNullOrWhiteSpace(sendto))
                 {
-                    value = false;
                     return false;
                 }
                 MailMessage msg = new MailMessage();
@@ -2238,9 +2196,8 @@ namespace Submittal_Document
                 client.Send(msg);
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 return false;
             }
 
@@ -2284,9 +2241,8 @@ namespace Submittal_Document
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 return false;
             }
         }
