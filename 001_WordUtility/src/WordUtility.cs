@@ -338,7 +338,7 @@ namespace WordUtility
             // goes on with it.
             return dt;
         }
-        public DataTable ReadExcel(string filePath, string fileExt, string sheetName)
+        public DataTable ReadExcel(string filePath, string fileExt, string sheetname)
         {
 
             string conn = string.Empty;
@@ -360,7 +360,7 @@ namespace WordUtility
                 try
                 {
 
-                    OleDbCommand oleAdsheets1 = new OleDbCommand("select * from [" + sheetName + "$]", con);
+                    OleDbCommand oleAdsheets1 = new OleDbCommand("select * from [" + sheetname + "$]", con);
 
                     OleDbDataAdapter oleAda = new OleDbDataAdapter(oleAdsheets1);
                     oleAda.Fill(dsexcel);
